@@ -1,0 +1,75 @@
+using System.Collections.Generic;
+using Upsilon.Binder.VariableSymbols;
+using Upsilon.BaseTypes;
+using Upsilon.BaseTypes.ScriptTypeInterfaces;
+using Upsilon.BaseTypes.SystemTypes;
+using Upsilon.Evaluator;
+using Upsilon.Exceptions;
+using Upsilon.Syntax.SyntaxDiagnostics;
+using Upsilon.Text;
+
+namespace Upsilon.Binder
+{
+	/// <summary>
+	/// Bound node for bracket indexing such as a[i], where the key is itself an expression
+	/// evaluated at run time.
+	/// </summary>
+	public class BoundIndexExpression : BoundExpression
+	{
+		public BoundIndexExpression(BoundExpression identifier, BoundExpression index, TypeContainer type, TextSpan span)
+			: base(span)
+		{
+			Identifier = identifier;
+			Index = index;
+			ValueType = type;
+		}
+
+		public BoundExpression Identifier { get; }
+		public BoundExpression Index { get; }
+		public override BoundKind Kind => BoundKind.BoundIndexExpression;
+
+		public override IEnumerable<BoundNode> GetChildren()
+		{
+			yield return Identifier;
+			yield return Index;
+		}
+
+		public override TypeContainer ValueType { get; }
+
+		internal override ScriptType Evaluate(EvaluationScope scope, Diagnostics diagnostics, ref EvaluationState state)
+		{
+			// The indexed value is evaluated before the key, so side effects in the identifier run
+			// first.
+			ScriptType id = Identifier.Evaluate(scope, diagnostics, ref state);
+
+			if (id.Type == global::Upsilon.BaseTypes.Type.Nil)
+			{
+				throw new EvaluationException(state.Script.FileName, "Nil variable can't be indexed", Span);
+			}
+
+			if (id is IIndexable indexable == false)
+			{
+				throw new EvaluationException(state.Script.FileName, $"Variable of type '{id.Type}' is not indexable.", Span);
+			}
+
+
+			// Values that own a scope are indexed against their own scope rather than the
+			// caller's.
+			var currentScope = scope;
+			if (id is IScopeOwner scopeOwner)
+			{
+				currentScope = scopeOwner.EvaluationScope;
+			}
+
+			if (id.Type == global::Upsilon.BaseTypes.Type.Unknown)
+			{
+				throw new EvaluationException(state.Script.FileName, $"Variable of type '{id.Type}' is not a registered type, and can't be indexed.", Span);
+			}
+
+			// The key is evaluated in the caller's scope, not the owner's scope, so names in the
+			// key resolve where the expression was written.
+			var indexValue = Index.Evaluate(scope, diagnostics, ref state);
+			return indexable.Get(diagnostics, Span, indexValue, currentScope);
+		}
+	}
+}
