@@ -51,6 +51,10 @@ namespace Upsilon.BaseTypes
             UserData = userData;
         }
 
+        public static TypeContainer Nil => Type.Nil;
+        public static TypeContainer Table => Type.Table;
+        public static TypeContainer Function => Type.Function;
+
         public static implicit operator TypeContainer(Type type)
         {
             return new TypeContainer(type);

@@ -29,7 +29,7 @@ namespace Upsilon.Binder
             _diagnostics = diagnostics;
 	        _script = script;
 
-            Scope = new BoundScope(variables);
+            Scope = new BoundScope(variables, null);
         }
 
         private Binder(Script script)
@@ -270,6 +270,7 @@ namespace Upsilon.Binder
 					// from this call's arguments.
 					if (scriptFunction.GetFirstValid(parameters.Select(x => x.ValueType).ToArray()) is ScriptFunctionVariableOption functionOption)
 					{
+						returnType = functionOption.ResultType;
 						if(!functionOption.IsBound)
 						{
 							// A temporary child scope holds the parameters while the deferred body

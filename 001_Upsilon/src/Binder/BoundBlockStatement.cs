@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Immutable;
-using Upsilon.Syntax.SyntaxDiagnostics;
 using Upsilon.Evaluator;
 using UText = Upsilon.Text;
 

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Upsilon.Syntax.SyntaxDiagnostics;
 using Upsilon.Evaluator;
 using UText = Upsilon.Text;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Upsilon.Syntax.SyntaxDiagnostics;
 using Upsilon.Evaluator;
 using UText = Upsilon.Text;
 using Upsilon.BaseTypes;

@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
 using Upsilon.BaseTypes;
-using Upsilon.BaseTypes.Function;
 using Upsilon.BaseTypes.ScriptFunction;
 using Upsilon.BaseTypes.ScriptTypeInterfaces;
-using Upsilon.BaseTypes.SystemTypes;
 using Upsilon.Evaluator;
 using Upsilon.Exceptions;
-using Upsilon.Syntax.SyntaxDiagnostics;
 using Upsilon.Text;
 
 namespace Upsilon.Binder

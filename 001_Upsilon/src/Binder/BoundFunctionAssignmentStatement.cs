@@ -1,13 +1,10 @@
 using System.Collections;
 using System.Collections.Generic;
 using UText = Upsilon.Text;
-using Upsilon.Syntax.SyntaxDiagnostics;
 using Upsilon.Evaluator;
 using Upsilon.BaseTypes;
 using Upsilon.BaseTypes.ScriptFunction;
-using Upsilon.BaseTypes.Function;
 using Upsilon.Binder.VariableSymbols;
-using Upsilon.Syntax.SyntaxNodes;
 
 namespace Upsilon.Binder
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using Upsilon.Binder.VariableSymbols;
 using Upsilon.BaseTypes;
-using Upsilon.Syntax.SyntaxDiagnostics;
 using Upsilon.Evaluator;
 using UText = Upsilon.Text;
 

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Upsilon.BaseTypes;
 using Upsilon.Evaluator;
-using Upsilon.Syntax.SyntaxDiagnostics;
 using UText = Upsilon.Text;
 
 namespace Upsilon.Binder

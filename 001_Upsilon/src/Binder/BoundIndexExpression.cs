@@ -2,10 +2,8 @@ using System.Collections.Generic;
 using Upsilon.Binder.VariableSymbols;
 using Upsilon.BaseTypes;
 using Upsilon.BaseTypes.ScriptTypeInterfaces;
-using Upsilon.BaseTypes.SystemTypes;
 using Upsilon.Evaluator;
 using Upsilon.Exceptions;
-using Upsilon.Syntax.SyntaxDiagnostics;
 using Upsilon.Text;
 
 namespace Upsilon.Binder

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Upsilon.BaseTypes;
-using Upsilon.BaseTypes.SystemTypes;
 using Upsilon.Evaluator;
 using UText = Upsilon.Text;
 

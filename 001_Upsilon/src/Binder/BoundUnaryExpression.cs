@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Upsilon.BaseTypes;
 using Upsilon.BaseTypes.Number;
 using Upsilon.BaseTypes.ScriptTypeInterfaces;
-using Upsilon.BaseTypes.SystemTypes;
 using Upsilon.BaseTypes.UserData;
 using Upsilon.Evaluator;
 using Upsilon.Exceptions;

@@ -6,6 +6,7 @@ using Upsilon.Evaluator.Debugging;
 using Upsilon.Exceptions;
 using Upsilon.Parser;
 using Upsilon.Utilities;
+using ScriptFunction = Upsilon.BaseTypes.ScriptFunction;
 
 namespace Upsilon.Evaluator
 {

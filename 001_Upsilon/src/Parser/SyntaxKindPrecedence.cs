@@ -26,6 +26,7 @@ namespace Upsilon.Parser
             {
                 case SyntaxKind.Tilde:
                 case SyntaxKind.UnaryMinus:
+                case SyntaxKind.Minus:
                 case SyntaxKind.PoundSign:
                 case SyntaxKind.NotKeyword:
                     return Precedence.Unary;

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using Upsilon.BaseTypes.ScriptTypeInterfaces;
 using Upsilon.BaseTypes.UserData;
 using Upsilon.Evaluator;
 using Upsilon.Exceptions;
@@ -12,6 +13,8 @@ using Upsilon.Text;
 
 namespace Upsilon.BaseTypes.ScriptFunction
 {
+    using Type = System.Type;
+
     /// <summary>
     /// This class acts in a very similar manner to the <see cref="ScriptFunction"/> but has
     /// support for more complicated methods, utilising the concepts of the <see cref="UserDataMethod"/>

@@ -12,7 +12,7 @@ namespace Upsilon.BaseTypes.ScriptTable
     {
         public GenericKeyedScriptTable(EvaluationScope scope) : base(scope) { }
 
-        public override Type GetCSharpType()
+        public override System.Type GetCSharpType()
         {
             return typeof(Dictionary<string, object>);
         }

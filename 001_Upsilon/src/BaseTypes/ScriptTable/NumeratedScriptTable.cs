@@ -27,7 +27,7 @@ namespace Upsilon.BaseTypes.ScriptTable
             yield break;
         }
 
-        public override Type GetCSharpType()
+        public override System.Type GetCSharpType()
         {
             return typeof(IEnumerable<object>);
         }

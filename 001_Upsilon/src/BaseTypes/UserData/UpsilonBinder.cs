@@ -15,7 +15,7 @@ namespace Upsilon.BaseTypes.UserData
 	/// A reflection binder that picks overloads and converts arguments between script values and
 	/// host types.
 	/// </summary>
-	public class UpsilonBinder : Binder
+	public class UpsilonBinder : System.Reflection.Binder
 	{
 		public static readonly UpsilonBinder Default = new UpsilonBinder();
 

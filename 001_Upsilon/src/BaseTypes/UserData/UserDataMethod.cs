@@ -7,6 +7,8 @@ using Upsilon.StandardLibraries;
 
 namespace Upsilon.BaseTypes.UserData
 {
+    using Type = System.Type;
+
     /// <summary>
     /// Groups every overload a type exposes under one script name, so a call picks among them by
     /// argument types at run time.

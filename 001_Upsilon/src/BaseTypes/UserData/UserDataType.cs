@@ -10,6 +10,8 @@ using Upsilon.StandardLibraries;
 
 namespace Upsilon.BaseTypes.UserData
 {
+    using Type = System.Type;
+
     /// <summary>
     /// Reflection cache for one registered host type: fields, properties and methods by lower-cased
     /// name, plus its operators.

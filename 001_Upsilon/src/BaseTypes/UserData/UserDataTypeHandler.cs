@@ -6,6 +6,8 @@ using Upsilon.StandardLibraries;
 
 namespace Upsilon.BaseTypes.UserData
 {
+    using Type = System.Type;
+
     public static class UserDataTypeHandler
     {
         private static readonly ConcurrentDictionary<Type, UserDataType> Types =

@@ -5,6 +5,8 @@ using System.Reflection;
 
 namespace Upsilon.BaseTypes.UserData
 {
+    using Type = System.Type;
+
     public class UserDataTypeOperators
     {
         private readonly Dictionary<OperatorType, List<OperatorMethod>> _operatorMethods;

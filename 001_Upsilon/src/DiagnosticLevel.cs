@@ -1,0 +1,9 @@
+namespace Upsilon
+{
+    public enum DiagnosticLevel
+    {
+        Information,
+        Warning,
+        Error
+    }
+}
