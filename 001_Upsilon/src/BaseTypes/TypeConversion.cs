@@ -187,11 +187,11 @@ namespace Upsilon.BaseTypes
 				return Type.Table;
 			}
 
-			// IIterable is matched exactly before the collection checks, which keeps it from being
-			// treated as a table.
+			// IIterable is matched exactly before the collection checks: a script table and a host
+			// collection both fit it.
 			if (t == typeof(ScriptTypeInterfaces.IIterable))
 			{
-				return Type.Nil;
+				return Type.Table | Type.UserData;
 			}
 
 			if (t == typeof(SimpleScriptTable))

@@ -68,7 +68,7 @@ namespace Upsilon.Binder
 
 		        foreach (var boundVariableSymbol in unboundFunctionExpression.Parameters)
 		        {
-			        Scope.AssignToNearest(boundVariableSymbol.VariableSymbol);
+			        Scope.DefineLocalVariable(boundVariableSymbol.VariableSymbol);
 
 			        if (boundVariableSymbol.VariableSymbol.TypeContainer == BaseTypes.Type.Unknown)
 				        _diagnostics.LogUnknownVariableType(boundVariableSymbol.VariableSymbol.Name,
@@ -293,11 +293,9 @@ namespace Upsilon.Binder
 
 							foreach (UnboundFunctionExpression unboundFunctionExpression in _unboundFunctions.Where(x => x.Name == function.Name))
 							{
-								// The test compares the call's argument count with the option's
-								// parameter count and does not look at the candidate, so the first
-								// deferred function with this name is taken whenever the counts
-								// match.
-								if (parameters.Count == functionOption.Parameters.Length)
+								// The first deferred function with this name and the call's
+								// argument count is taken.
+								if (parameters.Count == unboundFunctionExpression.Parameters.Length)
 								{
 									unboundFunction = unboundFunctionExpression;
 									break;
@@ -792,8 +790,8 @@ namespace Upsilon.Binder
         }
 
 	    /// <summary>
-	    /// Parameters with no type annotation get a Nil-typed symbol, and an unknown type name is
-	    /// logged and also becomes Nil. functionVariableSymbol is the name that deferred calls
+	    /// Parameters with no type annotation get an Unknown-typed symbol, so the body waits for a
+	    /// call to give them types; an unknown type name is logged and becomes Nil. functionVariableSymbol is the name that deferred calls
 	    /// later match on, and it is null for anonymous functions.
 	    /// </summary>
 	    private BoundExpression BindFunctionExpression(FunctionExpressionSyntax e, string functionVariableSymbol = null)
@@ -826,7 +824,7 @@ namespace Upsilon.Binder
 			    }
 			    else
 			    {
-				    variableSymbol = new UserDataVariableSymbol(parameterToken.IdentifierName.Name, BaseTypes.Type.Nil, true);
+				    variableSymbol = new UserDataVariableSymbol(parameterToken.IdentifierName.Name, BaseTypes.Type.Unknown, true);
 			    }
 
 				parameters.Add(new BoundVariableSymbol(variableSymbol, true, parameterToken.Span));
@@ -938,7 +936,7 @@ namespace Upsilon.Binder
 
             // Mismatches are only checked once the scope already has a concrete return type.
             // Returning Nil or a value of unknown type never raises this error.
-            if (expression.ValueType != BaseTypes.Type.Unknown && expression.ValueType != BaseTypes.Type.Unknown && Scope.ReturnType != BaseTypes.Type.Unknown && Scope.ReturnType != BaseTypes.Type.Nil)
+            if (expression.ValueType != BaseTypes.Type.Unknown && expression.ValueType != BaseTypes.Type.Nil && Scope.ReturnType != BaseTypes.Type.Unknown && Scope.ReturnType != BaseTypes.Type.Nil)
             {
                 if (expression.ValueType != Scope.ReturnType)
                 {
@@ -1197,10 +1195,9 @@ namespace Upsilon.Binder
 				    if (variable is TableVariableSymbol tableVariableSymbol)
 				    {
 					    // Writing to a literal key on a table variable records the member and its
-					    // type for later reads. Dictionary.Add throws if the key is already
-					    // present, so assigning the same literal key twice fails here.
-					    tableVariableSymbol.Variables.Add(boundLiteralExpression.Value.ToString(),
-						    new VariableSymbol(boundLiteralExpression.Value.ToString(), boundAssigment.ValueType, false));
+					    // type for later reads; assigning it again records the new type.
+					    tableVariableSymbol.Variables[boundLiteralExpression.Value.ToString()] =
+						    new VariableSymbol(boundLiteralExpression.Value.ToString(), boundAssigment.ValueType, false);
 				    }
 			    }
 
@@ -1223,10 +1220,8 @@ namespace Upsilon.Binder
 				    {
 					    var tableSymbol = (TableVariableSymbol) variableExpression.Variable.VariableSymbol;
 
-					    // Uses Add as well, so assigning the same member name a second time
-					    // throws.
-					    tableSymbol.Variables.Add(boundFullStopIndexExpression.Index,
-						    new VariableSymbol(boundFullStopIndexExpression.Index, boundAssigment.ValueType, false));
+					    tableSymbol.Variables[boundFullStopIndexExpression.Index] =
+						    new VariableSymbol(boundFullStopIndexExpression.Index, boundAssigment.ValueType, false);
 					}
 			    }
 

@@ -66,20 +66,16 @@ namespace Upsilon.Binder
 		internal override IEnumerator EvaluateCoroutine(EvaluationScope scope, Diagnostics diagnostics, EvaluationState state)
 		{
 			var cond = Condition.Expression.Evaluate(scope, diagnostics, ref state);
+			// The branch is stepped through here, so its yields reach the caller as our own.
+			IEnumerator branch = null;
 			if ((ScriptBoolean)cond)
-			{
-				// The branch coroutine is yielded as a single item, not stepped through here, so
-				// the caller has to run it.
-				yield return Block.EvaluateCoroutine(scope, diagnostics, state);
-			}
+				branch = Block.EvaluateCoroutine(scope, diagnostics, state);
 			else if (NextElseIf != null)
-			{
-				yield return NextElseIf.EvaluateCoroutine(scope, diagnostics, state);
-			}
+				branch = NextElseIf.EvaluateCoroutine(scope, diagnostics, state);
 			else if (ElseStatement != null)
-			{
-				yield return ElseStatement.EvaluateCoroutine(scope, diagnostics, state);
-			}
+				branch = ElseStatement.EvaluateCoroutine(scope, diagnostics, state);
+			while (branch != null && branch.MoveNext())
+				yield return branch.Current;
 		}
 	}
 }

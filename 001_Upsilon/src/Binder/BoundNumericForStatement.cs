@@ -50,9 +50,9 @@ namespace Upsilon.Binder
 
             // The start, stop and step values are cast straight to ScriptNumberLong, so a value of
             // any other type throws InvalidCastException.
-            ScriptNumberLong start = (ScriptNumberLong) BoundStart.Evaluate(scope, diagnostics, ref state);
-            // The loop variable is bound to the same start object that the loop later increments,
-            // so the body always sees the current count.
+            // The loop counts a copy of the start value, so the start expression's own value (a
+            // literal's, say) stays as it is for the next run of the loop.
+            ScriptNumberLong start = new ScriptNumberLong(((ScriptNumberLong) BoundStart.Evaluate(scope, diagnostics, ref state)).Value);
             scope.CreateLocal(Variable, start);
 
             // Stop and step are evaluated only once, before the first pass, so later changes to
@@ -116,7 +116,7 @@ namespace Upsilon.Binder
                 Script = outerState.Script
             };
 
-            ScriptNumberLong startVal = (ScriptNumberLong)BoundStart.Evaluate(innerScope, diagnostics, ref innerState);
+            ScriptNumberLong startVal = new ScriptNumberLong(((ScriptNumberLong)BoundStart.Evaluate(innerScope, diagnostics, ref innerState)).Value);
             innerScope.CreateLocal(Variable, startVal);
 
             ScriptNumberLong stopVal = (ScriptNumberLong)BoundStop.Evaluate(innerScope, diagnostics, ref innerState);

@@ -79,8 +79,8 @@ namespace Upsilon.Binder
 				Script = outerState.Script,
 			};
 
-			// The counter advances for every statement, named ones included, so {a = 1, 2} stores
-			// 2 under key "2", not "1".
+			// The counter advances for positional entries only, as in the binder: {a = 1, 2} stores
+			// 2 under key "1".
 			var c = 1;
 			bool nonNumeratedOnly = true;
 
@@ -104,9 +104,9 @@ namespace Upsilon.Binder
 						}
 						// Cleared so the next entry is not stored with this entry's value.
 						state.LastValue = null;
+						c++;
 						break;
 				}
-				c++;
 			}
 
 			// Any named entry or function switches the result to a generic keyed table.

@@ -29,6 +29,9 @@ namespace Upsilon.Utilities
 
             foreach (SyntaxNode child in token.ChildNodes())
             {
+                // Optional children, such as a missing type name, are null.
+                if (child == null)
+                    continue;
                 str.Append("\n");
                 str.Append(child.Print(depth + 1));
             }

@@ -63,23 +63,20 @@ namespace Upsilon.Utilities
         /// <returns></returns>
         public static System.Collections.Generic.Dictionary<string, VariableSymbol> GetBoundScopeVisibleVariables(this BoundScope scope)
         {
-            // Own variables come first in the union, and Union compares whole key/value pairs. The
-            // same name bound to different symbols in both scopes therefore survives twice, and
-            // ToDictionary then throws on the duplicate key.
+            // Own variables come first, so an inner variable hides an outer one of the same name.
             var returned = scope.Variables.AsEnumerable();
 
             if (scope.ParentScope != null)
             {
-                returned = returned.Union(scope.ParentScope.GetBoundScopeVisibleVariables());
+                returned = returned.Concat(scope.ParentScope.GetBoundScopeVisibleVariables());
             }
 
             if (scope.ReadOnlyScope != null)
             {
-                returned = returned.Union(scope.ReadOnlyScope.GetBoundScopeVisibleVariables());
+                returned = returned.Concat(scope.ReadOnlyScope.GetBoundScopeVisibleVariables());
             }
-            
 
-            return returned.ToDictionary(k => k.Key, v => v.Value);
+            return returned.GroupBy(x => x.Key).ToDictionary(k => k.Key, v => v.First().Value);
         }
     }
 }

@@ -27,11 +27,12 @@ namespace Upsilon.Binder.VariableSymbols
             return FunctionOption.FirstOrDefault(x =>
             {
                 var funcParameters = x.GetParameterTypes();
+                // An option only fits a call with as many arguments as it has parameters.
+                if (funcParameters.Length != types.Length)
+                    return false;
                 for (int i = 0; i < funcParameters.Length; i++)
                 {
                     TypeContainer scriptFuncType = funcParameters[i];
-                    // The caller must give at least as many types as the option has parameters, or
-                    // the index goes out of range; extra types are never checked.
                     TypeContainer calledType = types[i];
 
                     if (scriptFuncType == Type.Unknown || calledType == Type.Unknown)
