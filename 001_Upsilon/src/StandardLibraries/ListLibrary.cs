@@ -14,9 +14,9 @@ namespace Upsilon.StandardLibraries
             IEnumerator<ScriptType> enumerator = table.GetScriptEnumerator();
             while (enumerator.MoveNext())
             {
-                ScriptType current = enumerator.Current;
-                // Matching uses ==, so the result depends on how ScriptType defines equality.
-                if (current == obj)
+                // The enumerator gives the keys; the values are compared by their Equals.
+                ScriptType current = table.GetValueFromIndex(enumerator.Current);
+                if (current.Equals(obj))
                     return true;
             }
 
@@ -26,7 +26,8 @@ namespace Upsilon.StandardLibraries
         [ScriptFunction("remove", "Removes an object from a table.")]
         public void Remove(ListUserData userList, ScriptType obj)
         {
-            userList.List.Remove(obj);
+            // The host list holds host values, so the script value is unwrapped first.
+            userList.List.Remove(obj.ToCSharpObject());
         }
 
         [ScriptFunction("remove", "Removes an object from a table.")]
@@ -39,7 +40,7 @@ namespace Upsilon.StandardLibraries
             while (enumerator.MoveNext())
             {
                 ScriptType current = enumerator.Current;
-                if (current == obj)
+                if (current.Equals(obj))
                     indexList.Add(i);
                 i++;
             }

@@ -93,8 +93,12 @@ namespace Upsilon.BaseTypes.UserData
 
 						break;
 					// Any Object-typed parameter, including collections and user types, is treated
-					// as a match without checking the argument.
+					// as a match without checking the argument, but for a script value given for
+					// a parameter of another script type, such as a table for a host list.
 					case TypeCode.Object:
+						if (typeof(ScriptType).IsAssignableFrom(method.ParameterType) &&
+						    typeof(ScriptType).IsAssignableFrom(argType) && !method.ParameterType.IsAssignableFrom(argType))
+							return false;
 						continue;
 				}
 
