@@ -1063,6 +1063,7 @@ namespace Upsilon.Binder
 				}
 				case BaseTypes.Type.UserData:
 				case BaseTypes.Type.Nil:
+				case BaseTypes.Type.Unknown:
 					return new BoundIndexExpression(expression, indexExpression, BaseTypes.Type.Nil, e.Span);
 				// Indexing a string by a number yields a string.
 				case BaseTypes.Type.String when (indexExpression.ValueType == BaseTypes.Type.Number):

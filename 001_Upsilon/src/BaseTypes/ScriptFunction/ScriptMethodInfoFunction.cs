@@ -163,9 +163,12 @@ namespace Upsilon.BaseTypes.ScriptFunction
                     var args = objectsList.ToArray();
                     if (parameters.Length != args.Length)
                     {
-                        // Pads missing trailing arguments with null when the chosen overload
-                        // declares more parameters than were passed.
+                        // Pads missing trailing arguments with Missing when the chosen overload
+                        // declares more parameters than were passed, so they take their defaults.
+                        var passed = args.Length;
                         Array.Resize(ref args, parameters.Length);
+                        for (var i = passed; i < args.Length; i++)
+                            args[i] = System.Type.Missing;
                     }
 
                     returnObject = selectedInfo.Invoke(_object,
