@@ -9,7 +9,7 @@ using Newtonsoft.Json.Linq;
 using Upsilon;
 using Upsilon.BaseTypes.UserData;
 using Upsilon.BoundTypes;
-using Upsilon.StandardLibraries.StaticScope;
+using static Upsilon.StandardLibraries.StaticScope;
 
 namespace UpsilonLanguageServer.ReferenceHandler
 {
@@ -151,59 +151,7 @@ namespace UpsilonLanguageServer.ReferenceHandler
                 var data = ExtractData(type);
                 extractedResult.Add(loweredName, data);
 
-                if (data is EnumData enumData)
-                {
-                    BoundTypeHandler.LoadUserDataTypeDefinition(new UserDataBoundEnumDefinition(enumData.Values, loweredName));
-                }
-                else
-                {
-                    var loadedProperties = new Dictionary<string, UserDataBoundProperty>();
-                
-                    
-                    foreach (var pair in data.Properties)
-                    {
-                        var name = pair.Key;
-                        var property = pair.Value;
-                        
-                        var parsedType = BoundTypeParser.ParseType(property.Type);
-                        if (property is MethodData methodData)
-                        {
-                            // Method properties are keyed by lowercased name for case-insensitive
-                            // lookup while keeping the original name for display.
-                            loadedProperties.Add(name.ToLowerInvariant(), new UserDataBoundMethod(name, methodData.Options.Select(x =>
-                            {
-                                var parsedReturnType = BoundTypeParser.ParseType(x.Returns);
-                                return new UserDataBoundMethodOption(parsedReturnType, x.Parameters.Select(y =>
-                                    new UserDataBoundFunctionParameter
-                                    {
-                                        Name = y.Key,
-                                        Type = BoundTypeParser.ParseType(y.Value.Type),
-                                        Comment = y.Value.Comment,
-                                        ActualType = y.Value.Type,
-                                        IsOptional = y.Value.IsOptional,
-                                    }).ToArray(), false);
-                            }).ToList())
-                            {
-                                Type = Upsilon.BaseTypes.Type.Function
-                            });    
-                        }
-                        else
-                        {
-                            loadedProperties.Add(name.ToLowerInvariant(), new UserDataBoundProperty
-                            {
-                                Name = name,
-                                ActualType = property.Type,
-                                Comment = property.Comment,
-                                Type = parsedType
-                            });
-                        }
-                        
-                        
-                    }    
-                
-                    BoundTypeHandler.LoadUserDataTypeDefinition(new UserDataBoundTypeDefinition(loweredName, loadedProperties));
-                }
-                
+                LoadDefinition(loweredName, data);
             }
 
 
@@ -220,6 +168,66 @@ namespace UpsilonLanguageServer.ReferenceHandler
             }
         }
         
+        /// <summary>
+        /// Loads the bound definition of one type, as read from an assembly or from types.json.
+        /// </summary>
+        internal static void LoadDefinition(string loweredName, Data data)
+        {
+            if (data is EnumData enumData)
+            {
+                BoundTypeHandler.LoadUserDataTypeDefinition(new UserDataBoundEnumDefinition(enumData.Values, loweredName));
+            }
+            else
+            {
+                var loadedProperties = new Dictionary<string, UserDataBoundProperty>();
+            
+                
+                foreach (var pair in data.Properties)
+                {
+                    var name = pair.Key;
+                    var property = pair.Value;
+                    
+                    var parsedType = BoundTypeParser.ParseType(property.Type);
+                    if (property is MethodData methodData)
+                    {
+                        // Method properties are keyed by lowercased name for case-insensitive
+                        // lookup while keeping the original name for display.
+                        loadedProperties.Add(name.ToLowerInvariant(), new UserDataBoundMethod(name, methodData.Options.Select(x =>
+                        {
+                            var parsedReturnType = BoundTypeParser.ParseType(x.Returns);
+                            return new UserDataBoundMethodOption(parsedReturnType, x.Parameters.Select(y =>
+                                new UserDataBoundFunctionParameter
+                                {
+                                    Name = y.Key,
+                                    Type = BoundTypeParser.ParseType(y.Value.Type),
+                                    Comment = y.Value.Comment,
+                                    ActualType = y.Value.Type,
+                                    IsOptional = y.Value.IsOptional,
+                                }).ToArray(), false);
+                        }).ToList())
+                        {
+                            Type = Upsilon.BaseTypes.Type.Function
+                        });    
+                    }
+                    else
+                    {
+                        loadedProperties.Add(name.ToLowerInvariant(), new UserDataBoundProperty
+                        {
+                            Name = name,
+                            ActualType = property.Type,
+                            Comment = property.Comment,
+                            Type = parsedType
+                        });
+                    }
+                    
+                    
+                }    
+            
+                BoundTypeHandler.LoadUserDataTypeDefinition(new UserDataBoundTypeDefinition(loweredName, loadedProperties));
+            }
+            
+        }
+
         static Upsilon.Binder.VariableSymbols.VariableSymbol CreateVariableSymbol(string name, TypeDefinition def)
         {
             // The type is parsed from the static object's own name; only when that yields user

@@ -82,6 +82,7 @@ namespace UpsilonLanguageServer.Services
             await Client.Window.ShowMessage(MessageType.Info, "Upsilon Language Server Initialized");
         }
         
+        [JsonRpcMethod]
         public void Shutdown()
         {
             Session.StopServer();

@@ -92,7 +92,7 @@ namespace UpsilonLanguageServer.Services
                     var findNode = SearchHelper.GetBottomNodeAtPosition(doc.Bound, position.Line, position.Character);
                     if (findNode != null)
                     {
-                        if (findNode.Kind == BoundKind.FunctionCallExpression)
+                        if (findNode.Kind == BoundKind.BoundFunctionCallExpression)
                         {
                             var functionCall = (BoundFunctionCallExpression) findNode;
                             var identifier = functionCall.Identifier;
@@ -189,7 +189,7 @@ namespace UpsilonLanguageServer.Services
                     // The first node is the one under the cursor; unless it is a block, the next
                     // node, presumably its parent, is used so that "a." resolves as the index
                     // expression.
-                    if (node.Kind!=BoundKind.BlockStatement && nodeIterator.MoveNext())
+                    if (node.Kind!=BoundKind.BoundBlockStatement && nodeIterator.MoveNext())
                     {
                         node = nodeIterator.Current;
                     }

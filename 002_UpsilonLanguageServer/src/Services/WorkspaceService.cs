@@ -5,8 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using LanguageServer.VsCode.Contracts;
 using UpsilonLanguageServer.ReferenceHandler;
-using UpsilonLanguageServer.Exceptions;
-using UpsilonLanguageServer.Tools;
 using JsonRpc.Standard.Contracts;
 
 namespace UpsilonLanguageServer.Services
