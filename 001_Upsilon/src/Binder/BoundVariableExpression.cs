@@ -20,7 +20,7 @@ namespace Upsilon.Binder
 
 		public override IEnumerable<BoundNode> GetChildren()
 		{
-			yield break;
+			yield return Variable;
 		}
 
 		public override TypeContainer ValueType => Variable.ValueType;

@@ -186,10 +186,10 @@ namespace UpsilonLanguageServer.Services
                 if (nodeIterator.MoveNext())
                 {
                     var node = nodeIterator.Current;
-                    // The first node is the one under the cursor; unless it is a block, the next
-                    // node, presumably its parent, is used so that "a." resolves as the index
-                    // expression.
-                    if (node.Kind!=BoundKind.BoundBlockStatement && nodeIterator.MoveNext())
+                    // The first node is the one under the cursor; unless it is an index expression
+                    // or a block, the next node, presumably its parent, is used so that "a." resolves
+                    // as the index expression.
+                    if (!(node is BoundFullStopIndexExpression) && node.Kind!=BoundKind.BoundBlockStatement && nodeIterator.MoveNext())
                     {
                         node = nodeIterator.Current;
                     }
