@@ -41,7 +41,6 @@ namespace UpsilonTests
         Second
     }
 
-    [UpsilonUserData("testStatic")]
     [UpsilonCreateStatic("TestStatic")]
     public class TestStatic
     {

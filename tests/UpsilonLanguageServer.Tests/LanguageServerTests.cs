@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Upsilon.BaseTypes.UserData;
 using Xunit;
@@ -55,7 +56,7 @@ namespace UpsilonLanguageServerTests
             response["result"]["items"].Select(x => (string) x["label"]).ToArray();
 
         [Fact]
-        public void InitializeLoadsTheWorkspaceTypesAndShutdownEndsTheServer()
+        public async Task InitializeLoadsTheWorkspaceTypesAndShutdownEndsTheServer()
         {
             var (client, root) = Start();
             var uri = Open(client, root, "a.yup", "local x = 1\n");
@@ -70,7 +71,7 @@ namespace UpsilonLanguageServerTests
             var shutdown = client.Request("shutdown", null);
             Assert.Null(shutdown["error"]);
             client.Notify("exit", new { });
-            Assert.True(client.Server.Wait(TimeSpan.FromSeconds(20)));
+            await client.Server.WaitAsync(TimeSpan.FromSeconds(20));
         }
 
         [Fact]

@@ -791,8 +791,9 @@ namespace Upsilon.Binder
 
 	    /// <summary>
 	    /// Parameters with no type annotation get an Unknown-typed symbol, so the body waits for a
-	    /// call to give them types; an unknown type name is logged and becomes Nil. functionVariableSymbol is the name that deferred calls
-	    /// later match on, and it is null for anonymous functions.
+	    /// call to give them types; an unknown type name is logged and becomes Nil.
+	    /// functionVariableSymbol is the name that deferred calls later match on, and it is null
+	    /// for anonymous functions.
 	    /// </summary>
 	    private BoundExpression BindFunctionExpression(FunctionExpressionSyntax e, string functionVariableSymbol = null)
 	    {

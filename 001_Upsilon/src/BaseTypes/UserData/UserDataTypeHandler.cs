@@ -60,6 +60,10 @@ namespace Upsilon.BaseTypes.UserData
                 if(type.GetCustomAttribute(typeof(UpsilonCreateStaticAttribute)) is UpsilonCreateStaticAttribute staticAttribute)
                 {
                     string name = staticAttribute.Name.ToLowerInvariant();
+                    // A type with no UpsilonUserData attribute is loaded under the lower-cased static
+                    // name, so that its instance can be a script value.
+                    if (type.GetCustomAttribute(typeof(UpsilonUserDataAttribute)) == null)
+                        LoadType(type, name);
                     // Needs a public parameterless constructor, and the static variable is
                     // registered under the attribute name in its original case.
                     StaticScope.RegisterStaticVariable(staticAttribute.Name, Activator.CreateInstance(type));
