@@ -4,8 +4,6 @@ using System.Collections.Immutable;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Upsilon.BaseTypes;
-using Upsilon.Binder.VariableSymbols;
-using Upsilon.BoundTypes;
 using Upsilon.StandardLibraries;
 using UpsilonLanguageServer.ReferenceHandler;
 using Type = Upsilon.BaseTypes.Type;
@@ -93,17 +91,9 @@ namespace UpsilonLanguageServer
             foreach (var variable in JObject.Parse(json).Properties())
             {
                 var property = variable.Value.ToObject<LoadReferenceLibraries.Property>();
-                var type = ParseType(property.Type);
-                VariableSymbol symbol;
-                if (type == Type.UserData && BoundTypeHandler.GetTypeDefinition(type.UserData) is BoundTypeDefinition definition)
-                    symbol = new UserDataVariableSymbol(variable.Name, definition, false);
-                else if (type == Type.Table)
-                    symbol = new TableVariableSymbol(variable.Name, false, type);
-                else
-                    symbol = new VariableSymbol(variable.Name, type, false);
+                var symbol = StaticScope.RegisterStaticSymbol(variable.Name, ParseType(property.Type));
                 if (property.Comment != null)
                     symbol.CommentValue = new[] {property.Comment};
-                StaticScope.BoundScope.Variables[variable.Name] = symbol;
             }
         }
     }

@@ -36,7 +36,16 @@ namespace Upsilon.StandardLibraries
         public static void RegisterStaticVariable(string name, object value)
         {
             var scriptValue = value.ToScriptType();
-            var type = scriptValue.Type;
+            RegisterStaticSymbol(name, scriptValue.Type);
+            Scope.Variables[name] = scriptValue;
+        }
+
+        /// <summary>
+        /// Makes a global of the given type known to the binder only, as an editor does for the globals a
+        /// host registers.
+        /// </summary>
+        public static VariableSymbol RegisterStaticSymbol(string name, TypeContainer type)
+        {
             VariableSymbol symbol;
             if (type == BaseTypes.Type.UserData && BoundTypeHandler.GetTypeDefinition(type.UserData) is BoundTypeDefinition definition)
                 symbol = new UserDataVariableSymbol(name, definition, false);
@@ -46,7 +55,7 @@ namespace Upsilon.StandardLibraries
                 symbol = new VariableSymbol(name, type, false);
 
             BoundScope.Variables[name] = symbol;
-            Scope.Variables[name] = scriptValue;
+            return symbol;
         }
 
         private static void LoadLibrary(ScriptLibrary library)
