@@ -100,7 +100,7 @@ namespace Upsilon
 
         public static object EvaluateScript(BoundScript input, ScriptOptions options = null)
         {
-            Script script = new Script(input, options);
+            Script script = new Script(input, options ?? DefaultOptions);
             return script.Evaluate();
         }
 

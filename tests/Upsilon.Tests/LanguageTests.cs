@@ -45,6 +45,7 @@ return 'r' + (sum + nested + count + t[1] + t[2] + #'abc' + #{1, 2}) + kind + t.
 ";
             var script = Executor.ParseInput(input);
             Assert.Equal("r106twoy", script.Evaluate<string>());
+            Assert.Equal("r106twoy", Executor.EvaluateScript(script.Bind()));
             Assert.Equal(8L, script.GetVariable<long>("second"));
         }
 

@@ -95,6 +95,17 @@ return sum * 100 + count";
         }
 
         [Fact]
+        public void RequiredModuleReturnsAreCheckedApartFromTheScripts()
+        {
+            var folder = Directory.CreateTempSubdirectory().FullName;
+            File.WriteAllText(Path.Combine(folder, "geometry.yup"), "function square(number n) return n * n end\npi = 3\nreturn {name = 'geo'}");
+            var printed = new List<string>();
+            var options = new ScriptOptions {ScriptLoader = new ScriptLoader {ModulesPath = folder}, PrintResult = printed.Add};
+            Assert.Equal(28L, Executor.EvaluateScript<long>("local geo = require('geometry') print(geo.name) return square(5) + pi", options));
+            Assert.Equal(new[] {"geo"}, printed);
+        }
+
+        [Fact]
         public void MissingModuleIsABindErrorNamingTheFolder()
         {
             var folder = Directory.CreateTempSubdirectory().FullName;
@@ -113,6 +124,13 @@ return sum * 100 + count";
             Assert.True(second.HasVariable("a"));
             Assert.False(second.HasVariable("d"));
             Assert.Contains("c", second.GetVariables().Keys);
+        }
+
+        [Fact]
+        public void ContinuedScriptReturnsAnotherTypeThanTheFirst()
+        {
+            var first = Executor.ParseInputAndEvaluate("x = 1 return x");
+            Assert.Equal("a1", Executor.ContinueWith(first, "return 'a' + x").Evaluate<string>());
         }
     }
 }

@@ -56,6 +56,10 @@ namespace Upsilon.Binder
 
         public BoundScript BindScript(string fileName, BlockStatementSyntax e)
         {
+	        // A continued script or a required module shares this scope, but its returns are
+	        // checked against its own returns only.
+	        var outerReturnType = Scope.ReturnType;
+	        Scope.ReturnType = BaseTypes.Type.Unknown;
             var statement = BindStatement(e);
 
 	        // Functions whose parameter types were still unknown were deferred during the main
@@ -85,6 +89,7 @@ namespace Upsilon.Binder
 			// Cleared so a later BindScript call on this binder does not bind the same deferred
 			// functions again.
 			_unboundFunctions.Clear();
+	        Scope.ReturnType = outerReturnType;
 
             return new BoundScript(
                 (BoundBlockStatement) statement, 
