@@ -16,6 +16,13 @@ namespace UpsilonLanguageServerTests
         public long Raise(long by) => Level + by;
     }
 
+    [UpsilonCreateStatic("Clock")]
+    public class Clock
+    {
+        public long Hour => 7;
+        public long Add(long a, long b) => a + b;
+    }
+
     public class LanguageServerTests
     {
         private const string Types = @"{
@@ -168,6 +175,27 @@ namespace UpsilonLanguageServerTests
             client.Notify("workspace/didChangeConfiguration",
                 new {settings = new {upsilonLanguageServer = new {maxNumberOfProblems = 1, moduleDirectory = "."}}});
             Assert.Single(client.Diagnostics(broken));
+        }
+
+        [Fact]
+        public void ClassMarkedOnlyCreateStaticIsAGlobal()
+        {
+            var (client, root) = Start();
+            var uri = Open(client, root, "a.yup", "local h = Clock.hour + Clock.add(1, 2)");
+            Assert.Empty(client.Diagnostics(uri));
+            Assert.Equal(new[] {"add", "hour"}, Labels(client.Request("textDocument/completion", Position(uri, 0, 16))).Select(x => x.ToLowerInvariant()).OrderBy(x => x));
+        }
+
+        [Fact]
+        public void ReloadedTypesApplyToGlobals()
+        {
+            var (client, root) = Start();
+            var types = Path.Combine(root, ".upsilon", "types.json");
+            File.WriteAllText(types, Types.Replace("\"properties\": {", "\"properties\": { \"depth\": { \"type\": \"number\" },"));
+            client.Notify("workspace/didChangeWatchedFiles", new {changes = new[] {new {uri = new Uri(types).AbsoluteUri, type = 2}}});
+            var uri = Open(client, root, "a.yup", "local q = jsonObject.depth + 1");
+            Assert.Empty(client.Diagnostics(uri));
+            Assert.Equal(new[] {"depth", "size", "grow"}, Labels(client.Request("textDocument/completion", Position(uri, 0, 21))));
         }
 
         [Fact]

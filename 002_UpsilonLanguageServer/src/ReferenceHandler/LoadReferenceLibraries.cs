@@ -132,6 +132,20 @@ namespace UpsilonLanguageServer.ReferenceHandler
                     newDefinitions.Add(result.name, result.def);
             }
             
+            var requiredStaticAttribute = typeof(UpsilonCreateStaticAttribute).FullName;
+            
+            var staticDefinitions = definitions
+                .SelectMany(x => GetDefinitions(x, requiredStaticAttribute))
+                .ToDictionary(x => x.name, y => y.def);
+
+            // A type marked only UpsilonCreateStatic is loaded under its lower-cased static name, as
+            // UserDataTypeHandler.LoadAssembly does.
+            foreach (var def in staticDefinitions)
+            {
+                if (def.Value.CustomAttributes.All(x => x.AttributeType.FullName != requiredUserDataAttribute))
+                    newDefinitions.TryAdd(def.Key.ToLowerInvariant(), def.Value);
+            }
+
             foreach (var definition in newDefinitions)
             {
                 // Maps the CLR full name to the script name so member types referring to other
@@ -153,13 +167,6 @@ namespace UpsilonLanguageServer.ReferenceHandler
 
                 LoadDefinition(loweredName, data);
             }
-
-
-            var requiredStaticAttribute = typeof(UpsilonCreateStaticAttribute).FullName;
-            
-            var staticDefinitions = definitions
-                .SelectMany(x => GetDefinitions(x, requiredStaticAttribute))
-                .ToDictionary(x => x.name, y => y.def);
 
             foreach (var def in staticDefinitions)
             {
@@ -225,7 +232,13 @@ namespace UpsilonLanguageServer.ReferenceHandler
             
                 BoundTypeHandler.LoadUserDataTypeDefinition(new UserDataBoundTypeDefinition(loweredName, loadedProperties));
             }
-            
+
+            // Globals of this type take the definition just loaded, so a reloaded type applies to them too.
+            foreach (var symbol in BoundScope.Variables.Values.OfType<Upsilon.Binder.VariableSymbols.UserDataVariableSymbol>())
+            {
+                if (symbol.BoundTypeDefinition is UserDataBoundTypeDefinition old && old.Name == loweredName)
+                    symbol.BoundTypeDefinition = BoundTypeHandler.GetTypeDefinition(loweredName);
+            }
         }
 
         static Upsilon.Binder.VariableSymbols.VariableSymbol CreateVariableSymbol(string name, TypeDefinition def)

@@ -11,7 +11,7 @@ namespace Upsilon.Binder.VariableSymbols
     {
         private TypeContainer _typeContainer;
 
-        public BoundTypeDefinition BoundTypeDefinition { get; }
+        public BoundTypeDefinition BoundTypeDefinition { get; set; }
         public UserDataBoundTypeDefinition Parent { get; }
 
         public UserDataVariableSymbol(string name, TypeContainer typeContainer, bool isLocal) : base(name, typeContainer, isLocal)
