@@ -35,6 +35,11 @@ function f(a) return a end
 function f(a, b) return a + b end
 return f(1) + f(2, 3) + f(10)";
             Assert.Equal(16L, Executor.EvaluateScript<long>(input));
+            const string typed = @"
+function g(number a, b) return a * b end
+function g(string a, b) return a end
+return g('x', 1)";
+            Assert.Equal("x", Executor.EvaluateScript<string>(typed));
         }
 
         [Fact]
@@ -89,8 +94,9 @@ coroutine gen()
     end
     for j = 5, 6 do yield j end
     for k, v in pairs({7}) do yield v end
+    for k in pairs({a = 8}) do yield k end
 end";
-            Assert.Equal(new object[] {1L, 2L, 3L, 4L, 5L, 6L, 7L}, Run(input, "gen"));
+            Assert.Equal(new object[] {1L, 2L, 3L, 4L, 5L, 6L, 7L, "a"}, Run(input, "gen"));
         }
 
         [Fact]

@@ -67,6 +67,23 @@ return 'r' + (sum + nested + count + t[1] + t[2] + #'abc' + #{1, 2}) + kind + t.
         }
 
         [Fact]
+        public void IndexingTakesWholeFloatsAndTablesAssignedToANil()
+        {
+            Assert.Equal("b", Executor.EvaluateScript<string>("local s = 'abc' return s[2.0]"));
+            Assert.Equal(1L, Executor.EvaluateScript<long>("local t = nil\nt = {a = 1}\nreturn t.a"));
+            Assert.Equal(1L, Executor.EvaluateScript<long>("local t = nil\nt = {a = 1}\nreturn t['a']"));
+        }
+
+        [Fact]
+        public void LexerReadsCrLfReturnsEscapedQuotesAndTooLargeNumbers()
+        {
+            Assert.Equal(1L, Executor.EvaluateScript<long>("local a = 1\r\nfunction f()\r\n  return\r\n  a = 2\r\nend\r\nf()\r\nreturn a"));
+            Assert.Equal("a''b", Executor.EvaluateScript<string>("return 'a\\'\\'b'"));
+            var exception = Assert.Throws<ParseException>(() => Executor.EvaluateScript("return 99999999999999999999"));
+            Assert.Contains("too large", exception.ErrorMessage);
+        }
+
+        [Fact]
         public void PositionalEntriesCountOnlyPositionalOnes()
         {
             Assert.Equal(2L, Executor.EvaluateScript<long>("local t = {a = 1, 2} return t[1]"));

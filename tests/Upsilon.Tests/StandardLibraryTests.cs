@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using Upsilon;
 using Upsilon.Exceptions;
@@ -32,6 +33,16 @@ namespace UpsilonTests
             Assert.Equal("12", Executor.EvaluateScript<string>("return tostring(12)"));
             Assert.Equal(12L, Executor.EvaluateScript<long>("return tonumber('12') + 0"));
             Assert.Equal(1.5, Executor.EvaluateScript<double>("return tonumber('1.5')"));
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(1.5, Executor.EvaluateScript<double>("return tonumber('1.5')"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
             Assert.Equal("String", Executor.EvaluateScript<string>("return type('a')"));
             Assert.Equal(3L, Executor.EvaluateScript<long>("local x = cast(tonumber('1'), 'number') return x + 2"));
         }
@@ -124,6 +135,8 @@ return sum * 100 + count";
             Assert.True(second.HasVariable("a"));
             Assert.False(second.HasVariable("d"));
             Assert.Contains("c", second.GetVariables().Keys);
+            var third = Executor.ContinueWith(second, "local t = nil\nlocal x = t[1]", "third.yup");
+            Assert.Equal("third.yup", Assert.Throws<EvaluationException>(() => third.Evaluate()).FileName);
         }
 
         [Fact]

@@ -1,5 +1,7 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Upsilon;
 using Upsilon.BaseTypes.UserData;
 using Upsilon.BoundTypes;
@@ -18,7 +20,13 @@ namespace UpsilonTests
 
         public long Add(long a) => Field + a;
         public string Add(string s) => Name + s;
+        public long Add(string s, long n) => n;
         public long Optional(long a, long b = 10) => a + b;
+        public ArrayList Items = new ArrayList {5L};
+        public long Sum(long[] values) => values.Sum();
+        public long Total(IEnumerable<int> values) => values.Sum();
+        public long Second(Dictionary<long, long> values) => values[2];
+        public string Repeat(char c, long n) => new string(c, (int) n);
 
         public IEnumerator Count()
         {
@@ -32,6 +40,12 @@ namespace UpsilonTests
         public static TestClass operator /(TestClass a, long b) => new TestClass {Field = a.Field / b};
         public static TestClass operator %(TestClass a, long b) => new TestClass {Field = a.Field % b};
         public static TestClass operator -(TestClass a) => new TestClass {Field = -a.Field};
+    }
+
+    public class Box<T>
+    {
+        public bool Negated;
+        public static Box<T> operator -(Box<T> a) => new Box<T> {Negated = !a.Negated};
     }
 
     [UpsilonUserData("testEnum")]
@@ -54,6 +68,7 @@ namespace UpsilonTests
         static UserDataTests()
         {
             UserDataTypeHandler.LoadType<TestClass>();
+            UserDataTypeHandler.LoadType(typeof(Box<>), "box");
             UserDataTypeHandler.LoadAssembly(typeof(TestClass).Assembly);
             StaticScope.RegisterStaticVariable("testObject", Global);
         }
@@ -87,6 +102,31 @@ end";
             const string input = "function f(o) return -(((((o + 5) - 1) * 3) / 2) % 4) end";
             var result = Executor.EvaluateFunction<TestClass>(input, "f", new object[] {new TestClass()});
             Assert.Equal(-3L, result.Field);
+            Assert.True(Executor.EvaluateFunction<Box<long>>("function f(b) return -b end", "f", new object[] {new Box<long>()}).Negated);
+        }
+
+        [Fact]
+        public void HostParametersTakeConvertedScriptValuesAndNoExtraArguments()
+        {
+            const string input = @"
+function f(testClass o, l, a) return o.sum(l) + o.total({1, 2}) + o.second({5, 7}) + #a + #o.items end
+function g(testClass o) return o.repeat('x', 2) end
+function h(testClass o, x) return o.add(x, 2) end";
+            var host = new TestClass();
+            Assert.Equal(3L + 3 + 7 + 2 + 1, Executor.EvaluateFunction<long>(input, "f", new object[] {host, new List<long> {1, 2}, new ArrayList {1L, 2L}}));
+            Assert.Equal("xx", Executor.EvaluateFunction<string>(input, "g", new object[] {host}));
+            Assert.Throws<ScriptRuntimeException>(() => Executor.EvaluateFunction(input, "h", new object[] {host, 1}));
+        }
+
+        [Fact]
+        public void HostDelegatesAreCalledOnTheirTarget()
+        {
+            var offset = 5L;
+            Func<long, long> add = x => x + offset;
+            var list = new List<long>();
+            Action<long> record = list.Add;
+            Assert.Equal(7L, Executor.EvaluateFunction<long>("function f(g, r) r(3) return g(2) end", "f", new object[] {add, record}));
+            Assert.Equal(new List<long> {3}, list);
         }
 
         [Fact]
@@ -120,11 +160,12 @@ function f(l, d)
     local sum = 0
     for k, v in pairs(l) do sum = sum + cast(v, 'number') end
     for k, v in pairs(d) do sum = sum + cast(v, 'number') end
+    for k in ipairs(l) do sum = sum + cast(l[k], 'number') end
     return sum
 end";
             var list = new List<long> {1, 2, 3};
             var dictionary = new Dictionary<string, long> {["a"] = 10};
-            Assert.Equal(4L + 2 + 3 + 9 + 10 + 11, Executor.EvaluateFunction<long>(input, "f", new object[] {list, dictionary}));
+            Assert.Equal(2 * (4L + 2 + 3 + 9) + 10 + 11, Executor.EvaluateFunction<long>(input, "f", new object[] {list, dictionary}));
             Assert.Equal(new List<long> {4, 2, 3, 9}, list);
             Assert.Equal(11L, dictionary["b"]);
         }

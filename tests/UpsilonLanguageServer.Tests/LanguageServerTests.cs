@@ -37,7 +37,7 @@ namespace UpsilonLanguageServerTests
 
         private static (LspTestClient Client, string Root) Start()
         {
-            var root = Directory.CreateTempSubdirectory().FullName;
+            var root = Directory.CreateTempSubdirectory("upsilon workspace ").FullName;
             var upsilon = Directory.CreateDirectory(Path.Combine(root, ".upsilon")).FullName;
             File.WriteAllText(Path.Combine(upsilon, "types.json"), Types);
             File.WriteAllText(Path.Combine(upsilon, "static.json"), @"{ ""jsonObject"": { ""type"": ""jsonType"", ""comment"": ""A global."" } }");

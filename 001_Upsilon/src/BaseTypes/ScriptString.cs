@@ -122,10 +122,7 @@ namespace Upsilon.BaseTypes
             }
             else if (index.Type == BaseTypes.Type.Number)
             {
-                // A Number index is cast straight to a long, so a double number would fail this
-                // cast.
-                var nl = (ScriptNumberLong) index;
-                i = (int)nl.Value;
+                i = System.Convert.ToInt32(index.ToCSharpObject());
             }
             else
             {

@@ -31,8 +31,7 @@ namespace Upsilon.BaseTypes
                     i = int.Parse(str.Value)-1;
                     break;
                 case BaseTypes.Type.Number:
-                    var nl = (ScriptNumberLong)index;
-                    i = (int)nl.Value-1;
+                    i = System.Convert.ToInt32(index.ToCSharpObject())-1;
                     break;
                 default:
                     return null;

@@ -75,16 +75,15 @@ namespace Upsilon.BaseTypes
 				if (o2.FullName != null && o2.FullName.Contains("System.Func"))
 				{
 					Delegate del = (Delegate)o;
-					var methodInfo = new UserDataMethod(del.GetMethodInfo());
-					// The delegate's target is not passed on, only its method info.
-					return new ScriptMethodInfoFunction(methodInfo, null, false, false, false, false);
+					var methodInfo = new UserDataMethod(del.GetType().GetMethod("Invoke"));
+					return new ScriptMethodInfoFunction(methodInfo, del, false, false, false, false);
 				}
 
 				if (o2.FullName != null && o2.FullName.Contains("System.Action"))
 				{
 					Delegate del = (Delegate)o;
-					var methodInfo = new UserDataMethod(del.GetMethodInfo());
-					return new ScriptMethodInfoFunction(methodInfo, null, false, false, false, false);
+					var methodInfo = new UserDataMethod(del.GetType().GetMethod("Invoke"));
+					return new ScriptMethodInfoFunction(methodInfo, del, false, false, false, false);
 				}
 			}
 
@@ -214,8 +213,8 @@ namespace Upsilon.BaseTypes
 
 			if (typeof(IList).IsAssignableFrom(t))
 			{
-				// This assumes the IList type has at least one generic argument.
-				System.Type innerType = t.GetGenericArguments()[0];
+				// A list type without a generic argument of its own holds objects.
+				System.Type innerType = t.GetGenericArguments().FirstOrDefault() ?? typeof(object);
 				var types = new TypeContainer[]
 				{
 					Type.Number,

@@ -279,8 +279,8 @@ namespace Upsilon.Binder
 						if(!functionOption.IsBound)
 						{
 							// A temporary child scope holds the parameters while the deferred body
-							// is bound against the call-site types. It is popped only when a
-							// matching deferred function is found.
+							// is bound against the call-site types. It is popped again whether or
+							// not a matching deferred function is found.
 							Scope = new BoundScope(Scope);
 
 							for (var i = 0; i < functionOption.Parameters.Length; i++)
@@ -299,8 +299,11 @@ namespace Upsilon.Binder
 							foreach (UnboundFunctionExpression unboundFunctionExpression in _unboundFunctions.Where(x => x.Name == function.Name))
 							{
 								// The first deferred function with this name and the call's
-								// argument count is taken.
-								if (parameters.Count == unboundFunctionExpression.Parameters.Length)
+								// argument count whose declared parameter types fit the call is
+								// taken.
+								if (parameters.Count == unboundFunctionExpression.Parameters.Length &&
+								    unboundFunctionExpression.Parameters.Select((x, j) => x.ValueType == BaseTypes.Type.Unknown ||
+									    parameters[j].ValueType == BaseTypes.Type.Unknown || x.ValueType == parameters[j].ValueType).All(x => x))
 								{
 									unboundFunction = unboundFunctionExpression;
 									break;
@@ -321,6 +324,7 @@ namespace Upsilon.Binder
                                 functionOption.IsBound = true;
 								functionOption.ResultType = returnType;
 							}
+							else Scope = Scope.ParentScope;
 						}
 					}
 				}
@@ -1033,7 +1037,8 @@ namespace Upsilon.Binder
 							e.Span);
 					}
 					else if (expression.Kind == BoundKind.VariableExpression &&
-					         indexExpression.Kind == BoundKind.BoundLiteralExpression)
+					         indexExpression.Kind == BoundKind.BoundLiteralExpression &&
+					         ((BoundVariableExpression) expression).Variable.VariableSymbol is TableVariableSymbol)
 					{
 						var boundVariableExpression = (BoundVariableExpression) expression;
 						var boundVariableSymbol = boundVariableExpression.Variable;
@@ -1108,7 +1113,10 @@ namespace Upsilon.Binder
 							e.Span);
 					}
 
-					if (expression.Kind == BoundKind.VariableExpression)
+					// A variable that only took a table later, having been nil, has no tracked
+					// contents.
+					if (expression.Kind == BoundKind.VariableExpression &&
+					    ((BoundVariableExpression) expression).Variable.VariableSymbol is TableVariableSymbol)
 					{
 						var boundVariableExpression = (BoundVariableExpression)expression;
 
@@ -1269,8 +1277,8 @@ namespace Upsilon.Binder
 
 		    var boundVariables = ImmutableArray.CreateBuilder<BoundVariableSymbol>();
 
-		    // Assumes at least two loop variables are present. The first one starts out as a
-		    // string, and the second as Nil.
+		    // The first loop variable starts out as a string, and the second as Nil. A loop with
+		    // one variable takes only the key: its value symbol is built but not defined.
 		    var firstVariableToken = e.Variables[0];
 		    var firstVariableSymbol = new VariableSymbol(firstVariableToken.Name, BaseTypes.Type.String, true);
 		    Scope.DefineLocalVariable(firstVariableSymbol);
@@ -1279,7 +1287,7 @@ namespace Upsilon.Binder
 
 		    var boundEnumerable = BindExpression(e.EnumerableExpression);
 
-		    var secondVariableToken = e.Variables[1];
+		    var secondVariableToken = e.Variables.Length > 1 ? e.Variables[1] : firstVariableToken;
 
 			VariableSymbol variableSymbol;
 		    // An enumerable typed as a key/value composite gives the first variable the key type
@@ -1317,8 +1325,11 @@ namespace Upsilon.Binder
 				    BaseTypes.Type.Nil, true);
 		    }
 
-		    Scope.DefineLocalVariable(variableSymbol);
-		    boundVariables.Add(new BoundVariableSymbol(variableSymbol, true, secondVariableToken.Span));
+		    if (e.Variables.Length > 1)
+		    {
+			    Scope.DefineLocalVariable(variableSymbol);
+			    boundVariables.Add(new BoundVariableSymbol(variableSymbol, true, secondVariableToken.Span));
+		    }
 
 			var block = BindBlockStatement(e.Block);
 

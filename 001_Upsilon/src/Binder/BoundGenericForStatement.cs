@@ -79,7 +79,7 @@ namespace Upsilon.Binder
 
 					// A variable named "_" discards its slot.
 					if (Variables[0].VariableSymbol.Name != "_") innerScope.CreateLocal(Variables[0].VariableSymbol, table[0].ToScriptType());
-					if (Variables[1].VariableSymbol.Name != "_") innerScope.CreateLocal(Variables[1].VariableSymbol, table[1]);
+					if (Variables.Length > 1 && Variables[1].VariableSymbol.Name != "_") innerScope.CreateLocal(Variables[1].VariableSymbol, table[1]);
 
 
 					Block.Evaluate(innerScope, diagnostics, ref innerState);
@@ -133,7 +133,7 @@ namespace Upsilon.Binder
 					var table = (SimpleScriptTable)result;
 
 					if (Variables[0].VariableSymbol.Name != "_") innerScope.CreateLocal(Variables[0].VariableSymbol, table[0].ToScriptType());
-					if (Variables[1].VariableSymbol.Name != "_") innerScope.CreateLocal(Variables[1].VariableSymbol, table[1]);
+					if (Variables.Length > 1 && Variables[1].VariableSymbol.Name != "_") innerScope.CreateLocal(Variables[1].VariableSymbol, table[1]);
 
 					var coroutine = Block.EvaluateCoroutine(innerScope, diagnostics, innerState);
 

@@ -79,6 +79,7 @@ namespace Upsilon.Evaluator
         /// </summary>
         private Script(string fileName, string scriptString, Binder.Binder binder, Evaluator evaluator, ScriptOptions options)
         {
+            FileName = fileName;
             ScriptString = new SourceText(scriptString);
             Options = options;
             _scriptString = scriptString;
@@ -93,6 +94,7 @@ namespace Upsilon.Evaluator
 
         private Script(BoundScript boundScript, Binder.Binder binder, Evaluator evaluator, ScriptOptions options)
         {
+            FileName = boundScript.FileName;
             Options = options;
             _bound = boundScript;
 

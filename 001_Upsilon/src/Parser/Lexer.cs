@@ -287,8 +287,13 @@ namespace Upsilon.Parser
 
 			if (hasPeriod)
 				value = double.Parse(text.ToString(), CultureInfo.InvariantCulture);
+			else if (long.TryParse(text.ToString(), out var longValue))
+				value = longValue;
 			else
-				value = long.Parse(text.ToString());
+			{
+				_diagnostics.LogError($"Number '{text}' is too large", new TextSpan(_linePosition, start, _linePosition, _position + 1));
+				return new SyntaxToken(SyntaxKind.BadToken, new TextSpan(_linePosition, start, _linePosition, _position + 1), "", null);
+			}
 
 			// The span starts at the first digit and ends after the last character consumed,
 			// underscores included.
@@ -307,7 +312,7 @@ namespace Upsilon.Parser
 				if (Current == '\0' || Current == '\n')
 					break;
 
-				if (Current == '\\' && Next == current)
+				while (Current == '\\' && Next == current)
 				{
 					text.Append(current);
 					_position += 2;
@@ -353,9 +358,8 @@ namespace Upsilon.Parser
 			}
 			else if(kind == SyntaxKind.ReturnKeyword)
 			{
-				// The flag records whether the next character equals the first character of
-				// Environment.NewLine, which depends on the platform.
-				return new ReturnSyntaxToken(new TextSpan(_linePosition, spanStart, _linePosition, _position + 1), Next == Environment.NewLine[0]);
+				// The flag records whether a line break, LF or CRLF, follows the keyword.
+				return new ReturnSyntaxToken(new TextSpan(_linePosition, spanStart, _linePosition, _position + 1), Next == '\n' || Next == '\r');
 			}
 
 			return new SyntaxToken(kind, new TextSpan(_linePosition, spanStart, _linePosition, _position + 1), value, null);

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Upsilon.BaseTypes;
 using Upsilon.BaseTypes.Number;
 using Upsilon.BaseTypes.ScriptTypeInterfaces;
@@ -100,13 +101,13 @@ namespace Upsilon.StandardLibraries
         {
             string objValue = obj.Value;
             // A '.' selects double parsing, else long; "1e5" has no dot and goes to long.Parse,
-            // which throws. Both parses use the current culture.
+            // which throws. Both parses read the text the same way on every culture.
             if (objValue.Contains("."))
             {
-                return new ScriptNumberDouble(double.Parse(objValue));
+                return new ScriptNumberDouble(double.Parse(objValue, CultureInfo.InvariantCulture));
             }
 
-            return new ScriptNumberLong(long.Parse(objValue));
+            return new ScriptNumberLong(long.Parse(objValue, CultureInfo.InvariantCulture));
         }
 
         [ScriptFunction("tostring", "Returns the string value of the given object.")]

@@ -101,7 +101,7 @@ namespace UpsilonLanguageServer.ReferenceHandler
         {
             // Each referenced assembly's folder is added as a search directory so Cecil can
             // resolve base types and interfaces defined in sibling assemblies.
-            var resolver = new DefaultAssemblyResolver();
+            using var resolver = new DefaultAssemblyResolver();
 
             foreach (var location in locations)
             {
@@ -112,9 +112,9 @@ namespace UpsilonLanguageServer.ReferenceHandler
             // The translation table is rebuilt on every load; GetParsedTypeName relies on it being
             // filled before any member types are extracted.
             _translatedType = new Dictionary<string, string>();
-            var definitions = locations
-                .Select(x => ModuleDefinition.ReadModule(x, new ReaderParameters {AssemblyResolver = resolver}))
-                .SelectMany(y =>  y.Types).ToArray();
+            var modules = locations
+                .Select(x => ModuleDefinition.ReadModule(x, new ReaderParameters {AssemblyResolver = resolver})).ToArray();
+            var definitions = modules.SelectMany(y =>  y.Types).ToArray();
 
             var requiredUserDataAttribute = typeof(UpsilonUserDataAttribute).FullName;
             
@@ -173,6 +173,10 @@ namespace UpsilonLanguageServer.ReferenceHandler
                 var symbol = CreateVariableSymbol(def.Key, def.Value);
                 BoundScope.AssignToNearest(symbol);
             }
+
+            // The modules are read in full by now; disposing them releases the library files.
+            foreach (var module in modules)
+                module.Dispose();
         }
         
         /// <summary>
@@ -199,7 +203,7 @@ namespace UpsilonLanguageServer.ReferenceHandler
                     {
                         // Method properties are keyed by lowercased name for case-insensitive
                         // lookup while keeping the original name for display.
-                        loadedProperties.Add(name.ToLowerInvariant(), new UserDataBoundMethod(name, methodData.Options.Select(x =>
+                        loadedProperties[name.ToLowerInvariant()] = new UserDataBoundMethod(name, methodData.Options.Select(x =>
                         {
                             var parsedReturnType = BoundTypeParser.ParseType(x.Returns);
                             return new UserDataBoundMethodOption(parsedReturnType, x.Parameters.Select(y =>
@@ -214,17 +218,17 @@ namespace UpsilonLanguageServer.ReferenceHandler
                         }).ToList())
                         {
                             Type = Upsilon.BaseTypes.Type.Function
-                        });    
+                        };
                     }
                     else
                     {
-                        loadedProperties.Add(name.ToLowerInvariant(), new UserDataBoundProperty
+                        loadedProperties[name.ToLowerInvariant()] = new UserDataBoundProperty
                         {
                             Name = name,
                             ActualType = property.Type,
                             Comment = property.Comment,
                             Type = parsedType
-                        });
+                        };
                     }
                     
                     

@@ -19,10 +19,10 @@ namespace UpsilonLanguageServer.Services
             try
             {
                 // Set before the null check, so a missing root clears any previous value.
-                WorkspaceService.RootUri = rootUri?.AbsolutePath;
+                WorkspaceService.RootUri = rootUri?.LocalPath;
                 if (rootUri != null)
                 {
-                    string upsilonDirectory = $"{rootUri.AbsolutePath}/.upsilon";
+                    string upsilonDirectory = $"{rootUri.LocalPath}/.upsilon";
 
                     string typesLocation = $"{upsilonDirectory}/types.json";
                     if (File.Exists(typesLocation))
@@ -40,7 +40,7 @@ namespace UpsilonLanguageServer.Services
                     // The configured module directory is relative; it is combined with the
                     // workspace root here, so a second initialize would combine an already
                     // absolute path.
-                    Session.Settings.ModuleDirectory = new DirectoryInfo(Path.Combine(rootUri.AbsolutePath, Session.Settings.ModuleDirectory)).FullName;
+                    Session.Settings.ModuleDirectory = new DirectoryInfo(Path.Combine(rootUri.LocalPath, Session.Settings.ModuleDirectory)).FullName;
 
                     string referenceLoc = $"{upsilonDirectory}/references.json";
                     if (File.Exists(referenceLoc))

@@ -42,7 +42,7 @@ namespace UpsilonLanguageServer.Services
                 if(change.Uri.IsFile == false)
                     continue;
                 
-                var localPath = change.Uri.AbsolutePath;
+                var localPath = change.Uri.LocalPath;
                 
                 if (String.Equals(Path.GetExtension(localPath), ".yup", StringComparison.InvariantCultureIgnoreCase))
                 {

@@ -35,8 +35,8 @@ namespace Upsilon.BaseTypes.UserData
             }
             else
             {
-                // This assumes the list is either an array or has a first generic argument.
-                innertype = listType.GetGenericArguments()[0];
+                // A list type without a generic argument of its own holds objects.
+                innertype = listType.GetGenericArguments().FirstOrDefault() ?? typeof(object);
                 TypeName = GetTypeName(innertype);
             }
 
@@ -61,10 +61,7 @@ namespace Upsilon.BaseTypes.UserData
             }
             else if (index.Type == Upsilon.BaseTypes.Type.Number)
             {
-                // A Number index is cast to ScriptNumberLong, so a float-valued index here fails
-                // the cast.
-                var numberIndex = (ScriptNumberLong)index;
-                ind = (int)numberIndex.Value - 1;
+                ind = System.Convert.ToInt32(index.ToCSharpObject()) - 1;
             }
             else
             {
@@ -129,16 +126,15 @@ namespace Upsilon.BaseTypes.UserData
         public ScriptType GetValueFromIndex(ScriptType index)
         {
             var numindex = (ScriptNumberLong) index;
-            // This reads the index as 0-based with no shift, which matches the keys
-            // GetScriptEnumerator yields.
-            return List[(int) numindex.Value].ToScriptType();
+            // Keys start at 1, like the indices Get takes.
+            return List[(int) numindex.Value - 1].ToScriptType();
         }
 
         public IEnumerator<ScriptType> GetScriptEnumerator()
         {
             for (int i = 0; i < List.Count; i++)
             {
-                yield return new ScriptNumberLong(i);
+                yield return new ScriptNumberLong(i + 1);
             }
         }
 

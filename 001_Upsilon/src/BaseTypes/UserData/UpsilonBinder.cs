@@ -114,7 +114,8 @@ namespace Upsilon.BaseTypes.UserData
 				}
 			}
 
-			return true;
+			// More arguments than parameters never match.
+			return argumentTypes.Length <= parameters.Length;
 		}
 
 		public override object ChangeType(object value, Type type, CultureInfo culture)
@@ -147,7 +148,7 @@ namespace Upsilon.BaseTypes.UserData
 					case TypeCode.String:
 						if (value is ScriptString stringValue)
 						{
-							result = stringValue.Value;
+							result = Convert.ChangeType(stringValue.Value, convType);
 							return result;
 						}
 
@@ -223,15 +224,15 @@ namespace Upsilon.BaseTypes.UserData
 						Type[] genericTypes = type.GetGenericArguments();
 
 						Type dictGenDef = typeof(Dictionary<,>);
-						// Script tables are copied into a dictionary with string keys. Only the
-						// value type is taken from the target type.
-						Type dictType = dictGenDef.MakeGenericType(typeof(string), genericTypes[1]);
+						// Script tables are copied into a dictionary of the target's key and value
+						// types; the table's keys are converted from their text.
+						Type dictType = dictGenDef.MakeGenericType(genericTypes[0], genericTypes[1]);
 
 						var dictionary = (IDictionary)Activator.CreateInstance(dictType);
 
 						foreach (var kvp in scriptTable.EvaluationScope.Variables)
 						{
-							dictionary.Add(kvp.Key, ChangeType(kvp.Value, genericTypes[1], culture));
+							dictionary.Add(Convert.ChangeType(kvp.Key, genericTypes[0], culture), ChangeType(kvp.Value, genericTypes[1], culture));
 						}
 
 						result = dictionary;
@@ -244,14 +245,15 @@ namespace Upsilon.BaseTypes.UserData
 					if (value is ListUserData lud)
 					{
 						// The wrapped list is passed through only when its type matches exactly.
-						// Otherwise its elements are converted one by one into a new List<T>.
+						// Otherwise its elements are converted one by one into a new List<T>, or
+						// an array for an array target.
 						if (lud.List.GetType() == type)
 						{
 							result = lud.List;
 							return result;
 						}
 
-						Type[] genericTypes = type.GetGenericArguments();
+						Type[] genericTypes = type.IsArray ? new[] {type.GetElementType()} : type.GetGenericArguments();
 
 						Type listGenType = typeof(List<>);
 						Type listType = listGenType.MakeGenericType(genericTypes[0]);
@@ -261,6 +263,13 @@ namespace Upsilon.BaseTypes.UserData
 						foreach (object o in lud.List)
 						{
 							list.Add(ChangeType(o, genericTypes[0], culture));
+						}
+
+						if (type.IsArray)
+						{
+							var csarr = Array.CreateInstance(genericTypes[0], list.Count);
+							list.CopyTo(csarr, 0);
+							list = csarr;
 						}
 
 						result = list;
@@ -320,9 +329,7 @@ namespace Upsilon.BaseTypes.UserData
 
 						foreach (var o in scriptTable.EvaluationScope.Variables)
 						{
-							// Here the elements are converted without regard to the target element
-							// type, unlike the list branch above.
-							list.Add(o.Value.ToCSharpObject());
+							list.Add(ChangeType(o.Value, genericTypes[0], culture));
 						}
 
 						result = list;

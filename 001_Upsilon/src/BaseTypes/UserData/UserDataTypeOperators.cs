@@ -104,8 +104,7 @@ namespace Upsilon.BaseTypes.UserData
         }
         
         /// <summary>
-        /// Unlike the binary lookup, the operand type is not reduced to its generic definition
-        /// here.
+        /// As in the binary lookup, a generic operand type is reduced to its generic definition.
         /// </summary>
         public MethodInfo GetUnaryOperator(OperatorType op, Type t1)
         {
@@ -114,6 +113,9 @@ namespace Upsilon.BaseTypes.UserData
                 //Type doesn't have any defined operators, so we return early.
                 return null;
             }
+
+            if (t1.IsGenericType)
+                t1 = t1.GetGenericTypeDefinition();
 
             foreach (var method in methodList)
             {

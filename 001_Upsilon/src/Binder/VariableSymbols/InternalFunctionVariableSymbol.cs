@@ -56,9 +56,8 @@ namespace Upsilon.Binder.VariableSymbols
         }
 
         /// <summary>
-        /// Returns true for the first overload whose parameter count equals the argument count and
-        /// whose every argument fits; a count mismatch is never accepted, so optional parameters
-        /// still have to be passed.
+        /// Returns true for the first overload that takes the argument count, leaving out only
+        /// optional parameters, and whose every argument fits.
         /// </summary>
         public override bool ValidateParameters(System.Collections.Immutable.ImmutableArray<BoundExpression> callingParameters)
         {
@@ -67,7 +66,8 @@ namespace Upsilon.Binder.VariableSymbols
                 if (!(option is InternalFunctionVariableOption internalFunctionVariableOption))
                     continue;
 
-                if (internalFunctionVariableOption.FunctionParameters.Length != callingParameters.Length)
+                if (internalFunctionVariableOption.FunctionParameters.Length < callingParameters.Length ||
+                    internalFunctionVariableOption.FunctionParameters.Count(x => !x.IsOptional) > callingParameters.Length)
                     continue;
 
                 bool valid = true;
@@ -133,7 +133,8 @@ namespace Upsilon.Binder.VariableSymbols
                 if (!(option is InternalFunctionVariableOption internalFunctionVariableOption))
                     continue;
 
-                if (internalFunctionVariableOption.FunctionParameters.Length != parameters.Length)
+                if (internalFunctionVariableOption.FunctionParameters.Length < parameters.Length ||
+                    internalFunctionVariableOption.FunctionParameters.Count(x => !x.IsOptional) > parameters.Length)
                     continue;
 
                 bool valid = true;
