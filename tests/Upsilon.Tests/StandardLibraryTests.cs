@@ -137,6 +137,9 @@ return sum * 100 + count";
             Assert.Contains("c", second.GetVariables().Keys);
             var third = Executor.ContinueWith(second, "local t = nil\nlocal x = t[1]", "third.yup");
             Assert.Equal("third.yup", Assert.Throws<EvaluationException>(() => third.Evaluate()).FileName);
+            var called = Executor.ContinueWith(Executor.ParseInputAndEvaluate("function f(p) return p end"), "local r = f(1)");
+            called.Evaluate();
+            Assert.Throws<ParseException>(() => Executor.ContinueWith(called, "return p").Evaluate());
         }
 
         [Fact]

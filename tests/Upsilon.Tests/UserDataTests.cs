@@ -23,6 +23,7 @@ namespace UpsilonTests
         public long Add(string s, long n) => n;
         public long Optional(long a, long b = 10) => a + b;
         public ArrayList Items = new ArrayList {5L};
+        public Hashtable Named = new Hashtable();
         public long Sum(long[] values) => values.Sum();
         public long Total(IEnumerable<int> values) => values.Sum();
         public long Second(Dictionary<long, long> values) => values[2];

@@ -223,9 +223,10 @@ namespace Upsilon.BaseTypes
 				return new CompositeTypeContainer(types.ToImmutableArray());
 			}
 
-			if (typeof(IDictionary).IsAssignableFrom(t))
+			// A dictionary type without its own key and value arguments is typed as a table below.
+			if (typeof(IDictionary).IsAssignableFrom(t) && t.GetGenericArguments().Length == 2)
 			{
-				// This expects exactly two generic arguments, key and value, in that order.
+				// The two generic arguments are the key and the value, in that order.
 				System.Type keyType = t.GetGenericArguments()[0];
 				System.Type valueType = t.GetGenericArguments()[1];
 				var types = new TypeContainer[]
