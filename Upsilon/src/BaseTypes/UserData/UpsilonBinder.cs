@@ -45,12 +45,12 @@ namespace Upsilon.BaseTypes.UserData
 			ParameterInfo[] parameters = match.GetParameters();
 			for (int i = 0; i < parameters.Length; i++)
 			{
-				ParameterInfo method = parameters[i];
+				ParameterInfo parameter = parameters[i];
 				// If arguments run out, the match depends only on whether the current parameter is
 				// optional. Later parameters are not checked.
 				if (argumentTypes.Length <= i)
 				{
-					if (method.IsOptional)
+					if (parameter.IsOptional)
 						return true;
 
 					return false;
@@ -58,7 +58,7 @@ namespace Upsilon.BaseTypes.UserData
 
 				Type argType = argumentTypes[i];
 
-				switch (Type.GetTypeCode(method.ParameterType))
+				switch (Type.GetTypeCode(parameter.ParameterType))
 				{
 					case TypeCode.Boolean:
 						if (argType == typeof(ScriptBoolean))
@@ -96,8 +96,8 @@ namespace Upsilon.BaseTypes.UserData
 					// as a match without checking the argument, but for a script value given for
 					// a parameter of another script type, such as a table for a host list.
 					case TypeCode.Object:
-						if (typeof(ScriptType).IsAssignableFrom(method.ParameterType) &&
-						    typeof(ScriptType).IsAssignableFrom(argType) && !method.ParameterType.IsAssignableFrom(argType))
+						if (typeof(ScriptType).IsAssignableFrom(parameter.ParameterType) &&
+						    typeof(ScriptType).IsAssignableFrom(argType) && !parameter.ParameterType.IsAssignableFrom(argType))
 							return false;
 						continue;
 				}
@@ -108,7 +108,7 @@ namespace Upsilon.BaseTypes.UserData
 					continue;
 				}
 
-				if (!method.ParameterType.IsAssignableFrom(argType))
+				if (!parameter.ParameterType.IsAssignableFrom(argType))
 				{
 					return false;
 				}
@@ -139,8 +139,7 @@ namespace Upsilon.BaseTypes.UserData
 					case TypeCode.Boolean:
 						if (value is ScriptBoolean boolValue)
 						{
-							result = boolValue.Value;
-							return result;
+							return boolValue.Value;
 						}
 
 						break;
@@ -148,8 +147,7 @@ namespace Upsilon.BaseTypes.UserData
 					case TypeCode.String:
 						if (value is ScriptString stringValue)
 						{
-							result = Convert.ChangeType(stringValue.Value, convType);
-							return result;
+							return Convert.ChangeType(stringValue.Value, convType);
 						}
 
 						break;
@@ -158,8 +156,7 @@ namespace Upsilon.BaseTypes.UserData
 					case TypeCode.Decimal:
 						if (value is ScriptNumber floatNumber)
 						{
-							result = Convert.ChangeType(floatNumber.ToCSharpObject(), convType);
-							return result;
+							return Convert.ChangeType(floatNumber.ToCSharpObject(), convType);
 						}
 
 						break;
@@ -178,12 +175,10 @@ namespace Upsilon.BaseTypes.UserData
 								// Floats are floored before the integer conversion, so 2.7 becomes
 								// 2 and -2.7 becomes -3. Values out of range throw from
 								// Convert.ChangeType.
-								result = Convert.ChangeType(Math.Floor((double) scriptNumber.ToCSharpObject()), convType);
-								return result;
+								return Convert.ChangeType(Math.Floor((double) scriptNumber.ToCSharpObject()), convType);
 							}
 
-							result = Convert.ChangeType(scriptNumber.ToCSharpObject(), convType);
-							return result;
+							return Convert.ChangeType(scriptNumber.ToCSharpObject(), convType);
 						}
 
 						break;
@@ -200,23 +195,20 @@ namespace Upsilon.BaseTypes.UserData
 				{
 					if (typeof(IDictionary).IsAssignableFrom(valType))
 					{
-						result = new DictionaryUserData((IDictionary)value);
-						return result;
+						return new DictionaryUserData((IDictionary)value);
 					}
 
 					if (typeof(IList).IsAssignableFrom(valType))
 					{
-						result = new ListUserData((IList)value);
-						return result;
+						return new ListUserData((IList)value);
 					}
 				}
 				
 				if (typeof(IDictionary).IsAssignableFrom(type))
 				{
-					if (value is DictionaryUserData dud)
+					if (value is DictionaryUserData dictionaryUserData)
 					{
-						result = dud.Dictionary;
-						return result;
+						return dictionaryUserData.Dictionary;
 					}
 
 					if (value is ScriptTable.ScriptTable scriptTable)
@@ -235,22 +227,20 @@ namespace Upsilon.BaseTypes.UserData
 							dictionary.Add(Convert.ChangeType(kvp.Key, genericTypes[0], culture), ChangeType(kvp.Value, genericTypes[1], culture));
 						}
 
-						result = dictionary;
-						return result;
+						return dictionary;
 					}
 				}
 
 				if (typeof(IList).IsAssignableFrom(type))
 				{
-					if (value is ListUserData lud)
+					if (value is ListUserData listUserData)
 					{
 						// The wrapped list is passed through only when its type matches exactly.
 						// Otherwise its elements are converted one by one into a new List<T>, or
 						// an array for an array target.
-						if (lud.List.GetType() == type)
+						if (listUserData.List.GetType() == type)
 						{
-							result = lud.List;
-							return result;
+							return listUserData.List;
 						}
 
 						Type[] genericTypes = type.IsArray ? new[] {type.GetElementType()} : type.GetGenericArguments();
@@ -260,20 +250,19 @@ namespace Upsilon.BaseTypes.UserData
 
 						var list = (IList)Activator.CreateInstance(listType);
 
-						foreach (object o in lud.List)
+						foreach (object o in listUserData.List)
 						{
 							list.Add(ChangeType(o, genericTypes[0], culture));
 						}
 
 						if (type.IsArray)
 						{
-							var csarr = Array.CreateInstance(genericTypes[0], list.Count);
-							list.CopyTo(csarr, 0);
-							list = csarr;
+							var array = Array.CreateInstance(genericTypes[0], list.Count);
+							list.CopyTo(array, 0);
+							list = array;
 						}
 
-						result = list;
-						return result;
+						return list;
 					}
 
 					if (value is ScriptTable.ScriptTable scriptTable)
@@ -295,27 +284,24 @@ namespace Upsilon.BaseTypes.UserData
 							    list.Add(ChangeType(o.Value, genericTypes[0], culture));
 						    }
 
-						    result = list;
-						    return result;
+						    return list;
                         }
 						else
 						{
-							var ltype = type.GetElementType();
-							var arr = scriptTable.EvaluationScope.Variables.Select(x => ChangeType(x.Value, ltype, culture)).ToArray();
-							var csarr = Array.CreateInstance(ltype, arr.Length);
-							arr.CopyTo(csarr, 0);
-							result = csarr;
-							return result;
+							var elementType = type.GetElementType();
+							var values = scriptTable.EvaluationScope.Variables.Select(x => ChangeType(x.Value, elementType, culture)).ToArray();
+							var array = Array.CreateInstance(elementType, values.Length);
+							values.CopyTo(array, 0);
+							return array;
 						}
 					}
 				}
 
 				if (typeof(IEnumerable).IsAssignableFrom(type))
 				{
-					if (value is ListUserData lud)
+					if (value is ListUserData listUserData)
 					{
-						result = lud.List;
-						return result;
+						return listUserData.List;
 					}
 
 					if (value is ScriptTable.ScriptTable scriptTable)
@@ -332,21 +318,20 @@ namespace Upsilon.BaseTypes.UserData
 							list.Add(ChangeType(o.Value, genericTypes[0], culture));
 						}
 
-						result = list;
-						return result;
+						return list;
 					}
 				}
 
 				// This is the fallback: unwrap a script value for a host target, or wrap a host
 				// value for a script-typed target. Otherwise the value passes through as it is.
-				var typeIsSTValue = typeof(ScriptType).IsAssignableFrom(type);
-				var valueIsST = value is ScriptType;
+				var targetIsScriptType = typeof(ScriptType).IsAssignableFrom(type);
+				var valueIsScriptType = value is ScriptType;
 
-				if (!typeIsSTValue && valueIsST)
+				if (!targetIsScriptType && valueIsScriptType)
 				{
 					result = ((ScriptType) value).ToCSharpObject();
 				}
-				else if (typeIsSTValue && !valueIsST)
+				else if (targetIsScriptType && !valueIsScriptType)
 				{
 					result = value.ToScriptType();
 				}
