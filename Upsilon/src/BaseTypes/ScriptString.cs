@@ -37,8 +37,8 @@ namespace Upsilon.BaseTypes
             {
                 return string.Equals(s, Value);
             }
-            if (!(obj is ScriptString ls)) return false;
-            return Equals(ls);
+            if (!(obj is ScriptString other)) return false;
+            return Equals(other);
         }
 
         public override int GetHashCode()

@@ -78,9 +78,9 @@ namespace Upsilon.BaseTypes
         {
             if (obj == null) return false;
             if (ReferenceEquals(this, obj)) return true;
-            if (obj is Type lsType)
+            if (obj is Type type)
             {
-                return lsType == Type;
+                return type == Type;
             }
             if (obj.GetType() != GetType()) return false;
             return Equals((TypeContainer)obj);

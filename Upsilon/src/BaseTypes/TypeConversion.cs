@@ -70,16 +70,16 @@ namespace Upsilon.BaseTypes
 			// enumerable or generic user data paths instead.
 			if (o.GetType().IsGenericType)
 			{
-				System.Type o2 = o.GetType().GetGenericTypeDefinition();
+				System.Type genericDefinition = o.GetType().GetGenericTypeDefinition();
 
-				if (o2.FullName != null && o2.FullName.Contains("System.Func"))
+				if (genericDefinition.FullName != null && genericDefinition.FullName.Contains("System.Func"))
 				{
 					Delegate del = (Delegate)o;
 					var methodInfo = new UserDataMethod(del.GetType().GetMethod("Invoke"));
 					return new ScriptMethodInfoFunction(methodInfo, del, false, false, false, false);
 				}
 
-				if (o2.FullName != null && o2.FullName.Contains("System.Action"))
+				if (genericDefinition.FullName != null && genericDefinition.FullName.Contains("System.Action"))
 				{
 					Delegate del = (Delegate)o;
 					var methodInfo = new UserDataMethod(del.GetType().GetMethod("Invoke"));

@@ -66,7 +66,7 @@ namespace Upsilon.BaseTypes.ScriptFunction
             var obj = Execute(diagnostics, variables, script, scope, span);
             // With direct manipulation the method must return a ScriptType; otherwise the cast
             // throws.
-            if (this._directTypeManipulation) return (ScriptType) obj;
+            if (_directTypeManipulation) return (ScriptType) obj;
 
             return TypeConversion.ToScriptType(obj);
         }
@@ -98,7 +98,7 @@ namespace Upsilon.BaseTypes.ScriptFunction
             // script arguments.
             if (_passScriptReference) objectsList.Add(script);
             if (_passScopeReference) objectsList.Add(scope);
-            objectsList.AddRange(variables.Select(x => (object) x).ToList());
+            objectsList.AddRange(variables);
             try
             {
                 object returnObject;
@@ -133,7 +133,7 @@ namespace Upsilon.BaseTypes.ScriptFunction
 
                     var targetObjectInfo = _object.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance);
                     MethodInfo selectedInfo = default;
-                    var hashValue = -1;
+                    var longestParameterCount = -1;
                     foreach (var method in targetObjectInfo)
                     {
                         if (!string.Equals(method.Name, Method.Name)) continue;
@@ -142,10 +142,10 @@ namespace Upsilon.BaseTypes.ScriptFunction
                         {
                             //Find the longest matching method.
                             var parameterLength = method.GetParameters().Length;
-                            if (parameterLength > hashValue)
+                            if (parameterLength > longestParameterCount)
                             {
                                 selectedInfo = method;
-                                hashValue = parameterLength;
+                                longestParameterCount = parameterLength;
                             }
                         }
                     }
@@ -179,11 +179,10 @@ namespace Upsilon.BaseTypes.ScriptFunction
             }
             catch (TargetInvocationException e)
             {
-                var exception = e;
                 // Rethrows the method's own exception so scripts see it rather than the reflection
                 // wrapper; this resets its stack trace.
-                if(exception.InnerException != null)
-                    throw exception.InnerException;
+                if(e.InnerException != null)
+                    throw e.InnerException;
                 throw;
             }
         }

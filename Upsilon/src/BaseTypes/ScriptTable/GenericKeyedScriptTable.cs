@@ -19,7 +19,7 @@ namespace Upsilon.BaseTypes.ScriptTable
 
         public override object ToCSharpObject()
         {
-            return EvaluationScope.Variables.ToDictionary(x => x.Key, x => (object)x.Value.ToCSharpObject());
+            return EvaluationScope.Variables.ToDictionary(x => x.Key, x => x.Value.ToCSharpObject());
         }
 
         /// <summary>

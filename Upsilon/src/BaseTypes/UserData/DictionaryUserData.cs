@@ -23,25 +23,25 @@ namespace Upsilon.BaseTypes.UserData
         {
             Dictionary = dictionary;
 
-            var dicType = dictionary.GetType();
-            var genericTypes = dicType.GetGenericArguments();
+            var dictionaryType = dictionary.GetType();
+            var genericTypes = dictionaryType.GetGenericArguments();
 
             // With exactly two generic arguments the script type is a (key, value) composite. Any
             // other dictionary is typed by its bound name, or left undefined when it has none.
             if (genericTypes.Length == 2)
             {
-                var firstType = genericTypes[0];
-                var secondType = genericTypes[1];
-                string type1Name = BoundTypes.BoundTypeHandler.GetTypeName(firstType);
-                string type2Name = BoundTypes.BoundTypeHandler.GetTypeName(secondType);
-                var t1 = type1Name is null ? new UndefinedUserDataTypeContainer(firstType) : new TypeContainer(type1Name);
-                var t2 = type2Name is null ? new UndefinedUserDataTypeContainer(secondType) : new TypeContainer(type2Name);
-                Type = new CompositeTypeContainer(new [] {t1, t2}.ToImmutableArray());
+                var keyType = genericTypes[0];
+                var valueType = genericTypes[1];
+                string keyTypeName = BoundTypes.BoundTypeHandler.GetTypeName(keyType);
+                string valueTypeName = BoundTypes.BoundTypeHandler.GetTypeName(valueType);
+                var keyContainer = keyTypeName is null ? new UndefinedUserDataTypeContainer(keyType) : new TypeContainer(keyTypeName);
+                var valueContainer = valueTypeName is null ? new UndefinedUserDataTypeContainer(valueType) : new TypeContainer(valueTypeName);
+                Type = new CompositeTypeContainer(new [] {keyContainer, valueContainer}.ToImmutableArray());
             }
             else
             {
-                BoundTypeName = BoundTypes.BoundTypeHandler.GetTypeName(dicType);
-                Type = BoundTypeName is null ? new UndefinedUserDataTypeContainer(dicType) : new TypeContainer(BoundTypeName);
+                BoundTypeName = BoundTypes.BoundTypeHandler.GetTypeName(dictionaryType);
+                Type = BoundTypeName is null ? new UndefinedUserDataTypeContainer(dictionaryType) : new TypeContainer(BoundTypeName);
             }
         }
 

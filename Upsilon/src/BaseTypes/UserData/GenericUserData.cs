@@ -60,14 +60,14 @@ namespace Upsilon.BaseTypes.UserData
 	        }
         }
 
-        public (ScriptType par, bool wasError) BinaryOperator(ScriptType par1, OperatorType op, ScriptType par2)
+        public (ScriptType Value, bool Error) BinaryOperator(ScriptType left, OperatorType op, ScriptType right)
         {
-	        return _typeInfo.BinaryOperator(Value, par1, op, par2);
+	        return _typeInfo.BinaryOperator(Value, left, op, right);
         }
         
-        public (ScriptType par, bool wasError) UnaryOperator(ScriptType par1, OperatorType op)
+        public (ScriptType Value, bool Error) UnaryOperator(ScriptType operand, OperatorType op)
         {
-	        return _typeInfo.UnaryOperator(Value, par1, op);
+	        return _typeInfo.UnaryOperator(Value, operand, op);
         }
 
         protected bool Equals(GenericUserData other)

@@ -12,8 +12,8 @@ using static Upsilon.BoundTypes.BoundTypeHandler;
 namespace Upsilon.BaseTypes.UserData
 {
     /// <summary>
-    /// Script indices are 1-based, and every read and write subtracts one. Iteration yields 0-based
-    /// keys.
+    /// Script indices are 1-based, and every read and write subtracts one. Iteration yields the
+    /// same 1-based keys.
     /// </summary>
     internal class ListUserData : ScriptType, IUserData, IIndexable, IIterable, ILengthType
     {
@@ -26,23 +26,23 @@ namespace Upsilon.BaseTypes.UserData
             List = list;
 
             System.Type listType = list.GetType();
-            System.Type innertype;
+            System.Type innerType;
 
             if (listType.IsArray)
             {
-                innertype = listType.GetElementType();
-                TypeName = GetTypeName(innertype);
+                innerType = listType.GetElementType();
+                TypeName = GetTypeName(innerType);
             }
             else
             {
                 // A list type without a generic argument of its own holds objects.
-                innertype = listType.GetGenericArguments().FirstOrDefault() ?? typeof(object);
-                TypeName = GetTypeName(innertype);
+                innerType = listType.GetGenericArguments().FirstOrDefault() ?? typeof(object);
+                TypeName = GetTypeName(innerType);
             }
 
             if (TypeName is null)
             {
-                Type = new CompositeTypeContainer(new TypeContainer[] {Upsilon.BaseTypes.Type.Number, new UndefinedUserDataTypeContainer(innertype)}.ToImmutableArray());
+                Type = new CompositeTypeContainer(new TypeContainer[] {Upsilon.BaseTypes.Type.Number, new UndefinedUserDataTypeContainer(innerType)}.ToImmutableArray());
                 return;
             }
 
@@ -125,9 +125,9 @@ namespace Upsilon.BaseTypes.UserData
 
         public ScriptType GetValueFromIndex(ScriptType index)
         {
-            var numindex = (ScriptNumberLong) index;
+            var numberIndex = (ScriptNumberLong) index;
             // Keys start at 1, like the indices Get takes.
-            return List[(int) numindex.Value - 1].ToScriptType();
+            return List[(int) numberIndex.Value - 1].ToScriptType();
         }
 
         public IEnumerator<ScriptType> GetScriptEnumerator()

@@ -101,7 +101,7 @@ namespace Upsilon.BaseTypes.UserData
                 // A property that cannot be resolved on the runtime type falls through to the
                 // method lookup rather than failing at once.
                 if (propertyInfo != null)
-                    return (TypeConversion.ToScriptType(propertyInfo!.GetValue(value, BindingFlags.GetProperty,
+                    return (TypeConversion.ToScriptType(propertyInfo.GetValue(value, BindingFlags.GetProperty,
                         UpsilonBinder.Default, null, CultureInfo.InvariantCulture)), false, default);
             }
 
@@ -150,7 +150,7 @@ namespace Upsilon.BaseTypes.UserData
 
                     // The script value is handed to the binder, which must convert it to the
                     // property type.
-                    propertyInfo!.SetValue(value, newValue, BindingFlags.SetProperty, UpsilonBinder.Default, null, CultureInfo.InvariantCulture);
+                    propertyInfo.SetValue(value, newValue, BindingFlags.SetProperty, UpsilonBinder.Default, null, CultureInfo.InvariantCulture);
 
                     return (false, default);
                 }
@@ -159,9 +159,9 @@ namespace Upsilon.BaseTypes.UserData
             return (true, $"Cannot find member '{member}' on type '{Type}'");
         }
 
-        public (ScriptType Value, bool Error) BinaryOperator(object value, ScriptType par1, OperatorType op, ScriptType par2)
+        public (ScriptType Value, bool Error) BinaryOperator(object value, ScriptType left, OperatorType op, ScriptType right)
         {
-            var operatorMethod = OperatorHandler.GetBinaryOperator(op, par1.GetCSharpType(), par2.GetCSharpType());
+            var operatorMethod = OperatorHandler.GetBinaryOperator(op, left.GetCSharpType(), right.GetCSharpType());
 
             if (operatorMethod == null)
             {
@@ -174,17 +174,17 @@ namespace Upsilon.BaseTypes.UserData
             if (operatorMethod.ContainsGenericParameters)
             {
                 operatorMethod = value.GetType().GetMethod(operatorMethod.Name,
-                    new[] { par1.GetCSharpType(), par2.GetCSharpType() });
+                    new[] { left.GetCSharpType(), right.GetCSharpType() });
             }
             
             // Operators are static, so the instance passed to Invoke is ignored.
             return (TypeConversion.ToScriptType(operatorMethod.Invoke(value,
-                new object[] { par1.ToCSharpObject(), par2.ToCSharpObject() })), false);
+                new object[] { left.ToCSharpObject(), right.ToCSharpObject() })), false);
         }
 
-        public (ScriptType Value, bool Error) UnaryOperator(object value, ScriptType par1, OperatorType op)
+        public (ScriptType Value, bool Error) UnaryOperator(object value, ScriptType operand, OperatorType op)
         {
-            var operatorMethod = OperatorHandler.GetUnaryOperator(op, par1.GetCSharpType());
+            var operatorMethod = OperatorHandler.GetUnaryOperator(op, operand.GetCSharpType());
 
             if (operatorMethod == null)
             {
@@ -195,11 +195,11 @@ namespace Upsilon.BaseTypes.UserData
             if (operatorMethod.ContainsGenericParameters)
             {
                 operatorMethod = value.GetType().GetMethod(operatorMethod.Name,
-                    new[] { par1.GetCSharpType() });
+                    new[] { operand.GetCSharpType() });
             }
             
             return (TypeConversion.ToScriptType(operatorMethod.Invoke(value,
-                new object[] { par1.ToCSharpObject() })), false);
+                new object[] { operand.ToCSharpObject() })), false);
 
         }
 

@@ -30,10 +30,7 @@ namespace Upsilon.BaseTypes.UserData
             var typeData = new UserDataType(t);
             // A type that is already registered keeps its existing entry; the freshly built one is
             // discarded.
-            Types.AddOrUpdate(t, typeData, (type, dataType) =>
-            {
-                return dataType;
-            });
+            Types.AddOrUpdate(t, typeData, (type, dataType) => dataType);
         }
 
         /// <summary>

@@ -74,7 +74,7 @@ namespace Upsilon.BaseTypes.UserData
         /// Returns the first overload whose two parameter types match the operands exactly; derived
         /// or convertible types do not match.
         /// </summary>
-        public MethodInfo GetBinaryOperator(OperatorType op, Type t1, Type t2)
+        public MethodInfo GetBinaryOperator(OperatorType op, Type leftType, Type rightType)
         {
             if (!_operatorMethods.TryGetValue(op, out var methodList))
             {
@@ -82,21 +82,21 @@ namespace Upsilon.BaseTypes.UserData
                 return null;
             }
 
-            if (t1.IsGenericType)
-                t1 = t1.GetGenericTypeDefinition();
+            if (leftType.IsGenericType)
+                leftType = leftType.GetGenericTypeDefinition();
             
-            if (t2.IsGenericType)
-                t2 = t2.GetGenericTypeDefinition();
+            if (rightType.IsGenericType)
+                rightType = rightType.GetGenericTypeDefinition();
 
             foreach (var method in methodList)
             {
                 // Type identity is checked through hash codes only.
-                if (method.ParameterTypeHashes[0] == t1.GetHashCode() &&
-                    method.ParameterTypeHashes[1] == t2.GetHashCode())
+                if (method.ParameterTypeHashes[0] == leftType.GetHashCode() &&
+                    method.ParameterTypeHashes[1] == rightType.GetHashCode())
                     return method.Info;
                 
-                if (method.ParameterTypeHashes[1] == t2.GetHashCode() &&
-                    method.ParameterTypeHashes[0] == t1.GetHashCode())
+                if (method.ParameterTypeHashes[1] == rightType.GetHashCode() &&
+                    method.ParameterTypeHashes[0] == leftType.GetHashCode())
                     return method.Info;
             }
 
@@ -106,7 +106,7 @@ namespace Upsilon.BaseTypes.UserData
         /// <summary>
         /// As in the binary lookup, a generic operand type is reduced to its generic definition.
         /// </summary>
-        public MethodInfo GetUnaryOperator(OperatorType op, Type t1)
+        public MethodInfo GetUnaryOperator(OperatorType op, Type operandType)
         {
             if (!_operatorMethods.TryGetValue(op, out var methodList))
             {
@@ -114,12 +114,12 @@ namespace Upsilon.BaseTypes.UserData
                 return null;
             }
 
-            if (t1.IsGenericType)
-                t1 = t1.GetGenericTypeDefinition();
+            if (operandType.IsGenericType)
+                operandType = operandType.GetGenericTypeDefinition();
 
             foreach (var method in methodList)
             {
-                if (method.ParameterTypeHashes[0] == t1.GetHashCode())
+                if (method.ParameterTypeHashes[0] == operandType.GetHashCode())
                     return method.Info;
             }
 
