@@ -248,7 +248,7 @@ namespace Upsilon.Binder
 
 	        if (boundFunctionExpression.ValueType != BaseTypes.Type.Function && boundFunctionExpression.ValueType != BaseTypes.Type.Unknown)
 	        {
-                _diagnostics.LogError($"Unknown function called.", e.Span);
+                _diagnostics.LogError("Unknown function called.", e.Span);
 				return new BoundBadExpression(e.Span);
 	        }
 
@@ -285,13 +285,13 @@ namespace Upsilon.Binder
 
 							for (var i = 0; i < functionOption.Parameters.Length; i++)
 							{
-								var val = functionOption.Parameters[i];
+								var parameter = functionOption.Parameters[i];
 								// This indexes the call arguments by the option's parameter count,
 								// so it assumes the call passes at least as many arguments as the
 								// option declares.
-								var bound = parameters[i];
-								val.TypeContainer = bound.ValueType;
-								Scope.DefineLocalVariable(val);
+								var argument = parameters[i];
+								parameter.TypeContainer = argument.ValueType;
+								Scope.DefineLocalVariable(parameter);
 							}
 
 							UnboundFunctionExpression unboundFunction = null;
@@ -737,14 +737,14 @@ namespace Upsilon.Binder
 	        {
 		        // Every name is bound against the whole right-hand expression's type. A discard
 		        // name adds a null entry, so the list stays aligned with the identifier positions.
-		        var variable = TryBindVariable(identifier.Name, isLocal, boundExpression, null);
+		        var (variable, _) = TryBindVariable(identifier.Name, isLocal, boundExpression, null);
 
-				if (variable.variable != null && variable.variable.TypeContainer == BaseTypes.Type.Unknown)
+				if (variable != null && variable.TypeContainer == BaseTypes.Type.Unknown)
 				{
-					_diagnostics.LogUnknownVariableType(variable.variable.Name, identifier.Span);
+					_diagnostics.LogUnknownVariableType(variable.Name, identifier.Span);
 				}
 
-				variables.Add(variable.variable);
+				variables.Add(variable);
 			}
 
             return new BoundMultiAssignmentStatement(variables.ToImmutableArray(), boundExpression, s.Span);
@@ -801,10 +801,10 @@ namespace Upsilon.Binder
 	    /// <summary>
 	    /// Parameters with no type annotation get an Unknown-typed symbol, so the body waits for a
 	    /// call to give them types; an unknown type name is logged and becomes Nil.
-	    /// functionVariableSymbol is the name that deferred calls later match on, and it is null
+	    /// functionName is the name that deferred calls later match on, and it is null
 	    /// for anonymous functions.
 	    /// </summary>
-	    private BoundExpression BindFunctionExpression(FunctionExpressionSyntax e, string functionVariableSymbol = null)
+	    private BoundExpression BindFunctionExpression(FunctionExpressionSyntax e, string functionName = null)
 	    {
 			var functionScope = new BoundScope(Scope);
 
@@ -855,12 +855,10 @@ namespace Upsilon.Binder
 
 			    // The return type is taken from the function scope as the return statements inside
 			    // the body left it.
-			    var expression =new BoundFunctionExpression(parameters.ToImmutable(), (BoundBlockStatement) block, e.Span, functionScope, returnType, e.IsCoroutine);
-
-			    return expression;
+			    return new BoundFunctionExpression(parameters.ToImmutable(), (BoundBlockStatement) block, e.Span, functionScope, returnType, e.IsCoroutine);
 		    }
 
-			var unboundExpression = new UnboundFunctionExpression(parameters.ToImmutable(), e.Block, e.Span, functionScope, functionVariableSymbol, e.IsCoroutine);
+			var unboundExpression = new UnboundFunctionExpression(parameters.ToImmutable(), e.Block, e.Span, functionScope, functionName, e.IsCoroutine);
 			_unboundFunctions.Add(unboundExpression);
 
 			return unboundExpression;
@@ -1026,9 +1024,9 @@ namespace Upsilon.Binder
 						var boundTableExpression = (BoundTableExpression) expression;
 						var boundLiteralExpression = (BoundLiteralExpression) indexExpression;
 
-						var dic = boundTableExpression.Expressions;
+						var members = boundTableExpression.Expressions;
 
-						if (dic.TryGetValue(boundLiteralExpression.Value.ToString(), out var symbol) && !symbol.Local)
+						if (members.TryGetValue(boundLiteralExpression.Value.ToString(), out var symbol) && !symbol.Local)
 						{
 							return new BoundIndexExpression(expression, indexExpression, symbol.TypeContainer, e.Span);
 						}
@@ -1053,9 +1051,9 @@ namespace Upsilon.Binder
 							return new BoundIndexExpression(expression, indexExpression, BaseTypes.Type.Nil, e.Span);
 						}
 
-						var dic = tableVariableSymbol.Variables;
+						var members = tableVariableSymbol.Variables;
 
-						if (dic.TryGetValue(boundLiteralExpression.Value.ToString(), out var symbol) && !symbol.Local)
+						if (members.TryGetValue(boundLiteralExpression.Value.ToString(), out var symbol) && !symbol.Local)
 						{
 							return new BoundIndexExpression(expression, indexExpression, symbol.TypeContainer, e.Span);
 						}
@@ -1122,9 +1120,9 @@ namespace Upsilon.Binder
 
 						var boundVariableSymbol = boundVariableExpression.Variable;
 
-						var dic = ((TableVariableSymbol)boundVariableSymbol.VariableSymbol).Variables;
+						var members = ((TableVariableSymbol)boundVariableSymbol.VariableSymbol).Variables;
 
-						if (dic.TryGetValue(index, out var symbol) && !symbol.Local)
+						if (members.TryGetValue(index, out var symbol) && !symbol.Local)
 						{
 							return new BoundFullStopIndexExpression(boundVariableExpression, index,
 								symbol.TypeContainer, e.Span);
@@ -1183,7 +1181,7 @@ namespace Upsilon.Binder
 
 	    private BoundStatement BindTableAssignmentStatement(TableAssigmentStatementSyntax e)
 	    {
-		    var boundAssigment = BindExpression(e.Expression);
+		    var boundAssignment = BindExpression(e.Expression);
 
 			BoundExpression assignment;
 
@@ -1212,7 +1210,7 @@ namespace Upsilon.Binder
 					    // Writing to a literal key on a table variable records the member and its
 					    // type for later reads; assigning it again records the new type.
 					    tableVariableSymbol.Variables[boundLiteralExpression.Value.ToString()] =
-						    new VariableSymbol(boundLiteralExpression.Value.ToString(), boundAssigment.ValueType, false);
+						    new VariableSymbol(boundLiteralExpression.Value.ToString(), boundAssignment.ValueType, false);
 				    }
 			    }
 
@@ -1236,14 +1234,14 @@ namespace Upsilon.Binder
 					    var tableSymbol = (TableVariableSymbol) variableExpression.Variable.VariableSymbol;
 
 					    tableSymbol.Variables[boundFullStopIndexExpression.Index] =
-						    new VariableSymbol(boundFullStopIndexExpression.Index, boundAssigment.ValueType, false);
+						    new VariableSymbol(boundFullStopIndexExpression.Index, boundAssignment.ValueType, false);
 					}
 			    }
 
 				assignment = boundFullStopIndexExpression;
 		    }
 
-		    return new BoundTableAssigmentStatement(assignment, boundAssigment, e.Span);
+		    return new BoundTableAssigmentStatement(assignment, boundAssignment, e.Span);
 	    }
 
 	    private BoundStatement BindNumericForStatement(NumericForStatementSyntax e)
@@ -1295,28 +1293,28 @@ namespace Upsilon.Binder
 		    // kind.
 		    if (boundEnumerable.ValueType is CompositeTypeContainer composite && composite.Types.Length == 2)
 		    {
-			    var type = composite.Types[0];
-			    firstVariableSymbol.TypeContainer = type;
+			    var keyType = composite.Types[0];
+			    firstVariableSymbol.TypeContainer = keyType;
 
-			    var other = composite.Types[1];
-			    if (other == BaseTypes.Type.UserData)
+			    var valueType = composite.Types[1];
+			    if (valueType == BaseTypes.Type.UserData)
 			    {
-				    if (other.UserData == null)
+				    if (valueType.UserData == null)
 				    {
 					    variableSymbol = new VariableSymbol(secondVariableToken.Name,
 						    BaseTypes.Type.Nil, true);
                     }
 				    else
-					    variableSymbol = new UserDataVariableSymbol(secondVariableToken.Name, BoundTypeHandler.GetTypeDefinition(other.UserData), true);
+					    variableSymbol = new UserDataVariableSymbol(secondVariableToken.Name, BoundTypeHandler.GetTypeDefinition(valueType.UserData), true);
 				}
-			    else if (other == BaseTypes.Type.Table)
+			    else if (valueType == BaseTypes.Type.Table)
 			    {
-				    variableSymbol = new TableVariableSymbol(secondVariableToken.Name, true, composite.Types[1]);
+				    variableSymbol = new TableVariableSymbol(secondVariableToken.Name, true, valueType);
 			    }
 			    else
 			    {
 				    variableSymbol = new VariableSymbol(secondVariableToken.Name,
-					    composite.Types[1], true);
+					    valueType, true);
 			    }
 		    }
 		    else

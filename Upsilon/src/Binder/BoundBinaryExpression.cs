@@ -49,30 +49,30 @@ namespace Upsilon.Binder
 			// non-boolean value counts as false, and the result is always a boolean.
 			if (Operator.Kind == BoundBinaryOperator.OperatorKind.Or)
 			{
-				ScriptType left = LeftExpression.Evaluate(scope, diagnostics, ref state);
+				ScriptType leftValue = LeftExpression.Evaluate(scope, diagnostics, ref state);
 
-				if (left.Type == Type.Boolean && ((ScriptBoolean) left).Value)
+				if (leftValue.Type == Type.Boolean && ((ScriptBoolean) leftValue).Value)
 					return new ScriptBoolean(true);
 
-				ScriptType right = RightExpression.Evaluate(scope, diagnostics, ref state);
+				ScriptType rightValue = RightExpression.Evaluate(scope, diagnostics, ref state);
 
-				if (right.Type == Type.Boolean && ((ScriptBoolean) right).Value)
+				if (rightValue.Type == Type.Boolean && ((ScriptBoolean) rightValue).Value)
 					return new ScriptBoolean(true);
 
 				return new ScriptBoolean(false);
 			}
 			else if (Operator.Kind == BoundBinaryOperator.OperatorKind.And)
 			{
-				ScriptType left = LeftExpression.Evaluate(scope, diagnostics, ref state);
+				ScriptType leftValue = LeftExpression.Evaluate(scope, diagnostics, ref state);
 
 				// And short-circuits on a left side that is false or not a boolean, so the right
 				// side is then never evaluated.
-				if (left.Type != Type.Boolean || !((ScriptBoolean)left).Value)
+				if (leftValue.Type != Type.Boolean || !((ScriptBoolean)leftValue).Value)
 					return new ScriptBoolean(false);
 
-				ScriptType right = RightExpression.Evaluate(scope, diagnostics, ref state);
+				ScriptType rightValue = RightExpression.Evaluate(scope, diagnostics, ref state);
 
-				if (right.Type != Type.Boolean || !((ScriptBoolean)right).Value)
+				if (rightValue.Type != Type.Boolean || !((ScriptBoolean)rightValue).Value)
 					return new ScriptBoolean(false);
 
 				return new ScriptBoolean(true);
@@ -80,42 +80,42 @@ namespace Upsilon.Binder
 
 			// Every other operator evaluates both operands left to right before dispatch, so side
 			// effects in both always run.
-			ScriptType left_ = LeftExpression.Evaluate(scope, diagnostics, ref state);
-			ScriptType right_ = RightExpression.Evaluate(scope, diagnostics, ref state);
+			ScriptType left = LeftExpression.Evaluate(scope, diagnostics, ref state);
+			ScriptType right = RightExpression.Evaluate(scope, diagnostics, ref state);
 
 			switch (Operator.Kind)
 			{
 				case BoundBinaryOperator.OperatorKind.Addition:
-					if (left_.Type == Type.Number)
+					if (left.Type == Type.Number)
 					{
-						if (right_.Type == Type.Number)
+						if (right.Type == Type.Number)
 						{
-							return (BaseTypes.Number.ScriptNumber) left_ + (BaseTypes.Number.ScriptNumber) right_;
+							return (BaseTypes.Number.ScriptNumber) left + (BaseTypes.Number.ScriptNumber) right;
 						}
-						else if (right_.Type == Type.String)
+						else if (right.Type == Type.String)
 						{
 							// Number + String joins the number's text with the string, e.g. 1 +
 							// "a" gives "1a".
-							return new ScriptString(left_ + right_.ToString());
+							return new ScriptString(left + right.ToString());
 						}
 					}
 					else
 					{
-						if (left_.Type == Type.String)
+						if (left.Type == Type.String)
 						{
 							// The string operator takes any right operand, covering the String +
 							// Number and String + Boolean rows.
-							return (ScriptString)left_ + right_;
+							return (ScriptString)left + right;
 						}
-						else if (left_.Type == Type.UserData)
+						else if (left.Type == Type.UserData)
 						{
-							BaseTypes.UserData.GenericUserData userData = (BaseTypes.UserData.GenericUserData) left_;
+							BaseTypes.UserData.GenericUserData userData = (BaseTypes.UserData.GenericUserData) left;
 
-							// User data may define the operator itself. If it reports a default
-							// invocation, control falls through to the invalid-operator exception.
-							var (result, defaultInvocation) = userData.BinaryOperator(left_, Op.Addition, right_);
+							// User data may define the operator itself. If it reports the operator
+							// as not defined, control falls through to the invalid-operator exception.
+							var (result, notDefined) = userData.BinaryOperator(left, Op.Addition, right);
 
-							if (defaultInvocation == false)
+							if (!notDefined)
 							{
 								return result;
 							}
@@ -124,17 +124,17 @@ namespace Upsilon.Binder
 					break;
 
 				case BoundBinaryOperator.OperatorKind.Subtraction:
-					if (left_.Type == Type.Number && right_.Type == Type.Number)
+					if (left.Type == Type.Number && right.Type == Type.Number)
 					{
-						return (BaseTypes.Number.ScriptNumber) left_ - (BaseTypes.Number.ScriptNumber) right_;
+						return (BaseTypes.Number.ScriptNumber) left - (BaseTypes.Number.ScriptNumber) right;
 					}
-					else if (left_.Type == Type.UserData)
+					else if (left.Type == Type.UserData)
 					{
-						BaseTypes.UserData.GenericUserData userData = (BaseTypes.UserData.GenericUserData) left_;
+						BaseTypes.UserData.GenericUserData userData = (BaseTypes.UserData.GenericUserData) left;
 
-						var (result, defaultInvocation) = userData.BinaryOperator(left_, Op.Subtraction, right_);
+						var (result, notDefined) = userData.BinaryOperator(left, Op.Subtraction, right);
 
-						if (defaultInvocation == false)
+						if (!notDefined)
 						{
 							return result;
 						}
@@ -142,17 +142,17 @@ namespace Upsilon.Binder
 					break;
 
 				case BoundBinaryOperator.OperatorKind.Multiplication:
-					if (left_.Type == Type.Number && right_.Type == Type.Number)
+					if (left.Type == Type.Number && right.Type == Type.Number)
 					{
-						return (BaseTypes.Number.ScriptNumber) left_ * (BaseTypes.Number.ScriptNumber) right_;
+						return (BaseTypes.Number.ScriptNumber) left * (BaseTypes.Number.ScriptNumber) right;
 					}
-					else if (left_.Type == Type.UserData)
+					else if (left.Type == Type.UserData)
 					{
-						BaseTypes.UserData.GenericUserData userData = (BaseTypes.UserData.GenericUserData) left_;
+						BaseTypes.UserData.GenericUserData userData = (BaseTypes.UserData.GenericUserData) left;
 
-						var (result, defaultInvocation) = userData.BinaryOperator(left_, Op.Multiplication, right_);
+						var (result, notDefined) = userData.BinaryOperator(left, Op.Multiplication, right);
 
-						if (defaultInvocation == false)
+						if (!notDefined)
 						{
 							return result;
 						}
@@ -160,17 +160,17 @@ namespace Upsilon.Binder
 					break;
 
 				case BoundBinaryOperator.OperatorKind.Division:
-					if (left_.Type == Type.Number && right_.Type == Type.Number)
+					if (left.Type == Type.Number && right.Type == Type.Number)
 					{
-						return (BaseTypes.Number.ScriptNumber) left_ / (BaseTypes.Number.ScriptNumber) right_;
+						return (BaseTypes.Number.ScriptNumber) left / (BaseTypes.Number.ScriptNumber) right;
 					}
-					else if (left_.Type == Type.UserData)
+					else if (left.Type == Type.UserData)
 					{
-						BaseTypes.UserData.GenericUserData userData = (BaseTypes.UserData.GenericUserData) left_;
+						BaseTypes.UserData.GenericUserData userData = (BaseTypes.UserData.GenericUserData) left;
 
-						var (result, defaultInvocation) = userData.BinaryOperator(left_, Op.Division, right_);
+						var (result, notDefined) = userData.BinaryOperator(left, Op.Division, right);
 
-						if (defaultInvocation == false)
+						if (!notDefined)
 						{
 							return result;
 						}
@@ -180,24 +180,24 @@ namespace Upsilon.Binder
 				// Exponent has no user-data branch, so user data on the left always ends in the
 				// invalid-operator exception.
 				case BoundBinaryOperator.OperatorKind.Exponent:
-					if (left_.Type == Type.Number && right_.Type == Type.Number)
+					if (left.Type == Type.Number && right.Type == Type.Number)
 					{
-						return BaseTypes.Number.ScriptNumber.Exponent((BaseTypes.Number.ScriptNumber) left_, (BaseTypes.Number.ScriptNumber) right_);
+						return BaseTypes.Number.ScriptNumber.Exponent((BaseTypes.Number.ScriptNumber) left, (BaseTypes.Number.ScriptNumber) right);
 					}
 					break;
 
 				case BoundBinaryOperator.OperatorKind.Remainder:
-					if (left_.Type == Type.Number && right_.Type == Type.Number)
+					if (left.Type == Type.Number && right.Type == Type.Number)
 					{
-						return (BaseTypes.Number.ScriptNumber) left_ % (BaseTypes.Number.ScriptNumber) right_;
+						return (BaseTypes.Number.ScriptNumber) left % (BaseTypes.Number.ScriptNumber) right;
 					}
-					else if (left_.Type == Type.UserData)
+					else if (left.Type == Type.UserData)
 					{
-						BaseTypes.UserData.GenericUserData userData = (BaseTypes.UserData.GenericUserData) left_;
+						BaseTypes.UserData.GenericUserData userData = (BaseTypes.UserData.GenericUserData) left;
 
-						var (result, defaultInvocation) = userData.BinaryOperator(left_, Op.Modulo, right_);
+						var (result, notDefined) = userData.BinaryOperator(left, Op.Modulo, right);
 
-						if (defaultInvocation == false)
+						if (!notDefined)
 						{
 							return result;
 						}
@@ -207,51 +207,51 @@ namespace Upsilon.Binder
 				case BoundBinaryOperator.OperatorKind.Equality:
 					// Equality is delegated to the value's own Equals, so mixed types never throw
 					// here and simply compare by that method.
-					return new ScriptBoolean(left_.Equals(right_));
+					return new ScriptBoolean(left.Equals(right));
 
 				case BoundBinaryOperator.OperatorKind.Inequality:
-					return new ScriptBoolean(!left_.Equals(right_));
+					return new ScriptBoolean(!left.Equals(right));
 
 				case BoundBinaryOperator.OperatorKind.Less:
-					if (left_.Type == Type.Number && right_.Type == Type.Number)
+					if (left.Type == Type.Number && right.Type == Type.Number)
 					{
-						return (BaseTypes.Number.ScriptNumber) left_ < (BaseTypes.Number.ScriptNumber) right_;
+						return (BaseTypes.Number.ScriptNumber) left < (BaseTypes.Number.ScriptNumber) right;
 					}
 					else
 					{
 						// Ordering comparisons accept numbers only and raise a script error that
 						// carries the source span.
-						throw new ScriptRuntimeException(state.Script.FileName, $"Can't find operator '{Operator.Kind}' for types '{left_.Type}' and '{right_.Type}'", Span, diagnostics.ScriptString.GetSpan(Span));
+						throw new ScriptRuntimeException(state.Script.FileName, $"Can't find operator '{Operator.Kind}' for types '{left.Type}' and '{right.Type}'", Span, diagnostics.ScriptString.GetSpan(Span));
 					}
 
 				case BoundBinaryOperator.OperatorKind.LessEquals:
-					if (left_.Type == Type.Number && right_.Type == Type.Number)
+					if (left.Type == Type.Number && right.Type == Type.Number)
 					{
-						return (BaseTypes.Number.ScriptNumber) left_ <= (BaseTypes.Number.ScriptNumber) right_;
+						return (BaseTypes.Number.ScriptNumber) left <= (BaseTypes.Number.ScriptNumber) right;
 					}
 					else
 					{
-						throw new ScriptRuntimeException(state.Script.FileName, $"Can't find operator '{Operator.Kind}' for types '{left_.Type}' and '{right_.Type}'", Span, diagnostics.ScriptString.GetSpan(Span));
+						throw new ScriptRuntimeException(state.Script.FileName, $"Can't find operator '{Operator.Kind}' for types '{left.Type}' and '{right.Type}'", Span, diagnostics.ScriptString.GetSpan(Span));
 					}
 
 				case BoundBinaryOperator.OperatorKind.Greater:
-					if (left_.Type == Type.Number && right_.Type == Type.Number)
+					if (left.Type == Type.Number && right.Type == Type.Number)
 					{
-						return (BaseTypes.Number.ScriptNumber) left_ > (BaseTypes.Number.ScriptNumber) right_;
+						return (BaseTypes.Number.ScriptNumber) left > (BaseTypes.Number.ScriptNumber) right;
 					}
 					else
 					{
-						throw new ScriptRuntimeException(state.Script.FileName, $"Can't find operator '{Operator.Kind}' for types '{left_.Type}' and '{right_.Type}'", Span, diagnostics.ScriptString.GetSpan(Span));
+						throw new ScriptRuntimeException(state.Script.FileName, $"Can't find operator '{Operator.Kind}' for types '{left.Type}' and '{right.Type}'", Span, diagnostics.ScriptString.GetSpan(Span));
 					}
 
 				case BoundBinaryOperator.OperatorKind.GreaterEquals:
-					if (left_.Type == Type.Number && right_.Type == Type.Number)
+					if (left.Type == Type.Number && right.Type == Type.Number)
 					{
-						return (BaseTypes.Number.ScriptNumber) left_ >= (BaseTypes.Number.ScriptNumber) right_;
+						return (BaseTypes.Number.ScriptNumber) left >= (BaseTypes.Number.ScriptNumber) right;
 					}
 					else
 					{
-						throw new ScriptRuntimeException(state.Script.FileName, $"Can't find operator '{Operator.Kind}' for types '{left_.Type}' and '{right_.Type}'", Span, diagnostics.ScriptString.GetSpan(Span));
+						throw new ScriptRuntimeException(state.Script.FileName, $"Can't find operator '{Operator.Kind}' for types '{left.Type}' and '{right.Type}'", Span, diagnostics.ScriptString.GetSpan(Span));
 					}
 			}
 

@@ -45,7 +45,7 @@ namespace Upsilon.Binder
 				// A statement without a coroutine is logged and skipped, not treated as fatal.
 				if(coroutine == null)
 				{
-					diagnostics.LogError($"Can't evaluate a statement, it returned nil.", statement.Span);
+					diagnostics.LogError("Can't evaluate a statement, it returned nil.", statement.Span);
 					continue;
 				}
 				while (coroutine.MoveNext())

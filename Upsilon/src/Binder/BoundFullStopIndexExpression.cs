@@ -43,7 +43,7 @@ namespace Upsilon.Binder
 			var expression = Expression.Evaluate(scope, diagnostics, ref state);
 
 
-			if (expression.Type == global::Upsilon.BaseTypes.Type.Nil)
+			if (expression.Type == BaseTypes.Type.Nil)
 			{
 				throw new EvaluationException(state.Script.FileName, "Nil variable can't be indexed", Span);
 			}
@@ -56,7 +56,7 @@ namespace Upsilon.Binder
 
 
 
-			if (expression.Type == global::Upsilon.BaseTypes.Type.Unknown)
+			if (expression.Type == BaseTypes.Type.Unknown)
 			{
 				throw new EvaluationException(state.Script.FileName, $"Variable of type '{expression.Type}' is not a registered type, and can't be indexed.", Span);
 			}

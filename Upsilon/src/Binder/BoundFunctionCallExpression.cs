@@ -56,15 +56,12 @@ namespace Upsilon.Binder
 
 			foreach (var parameter in Parameters)
 			{
-				var obj = parameter.Evaluate(scope, diagnostics, ref state);
-				parameters.Add(obj);
+				parameters.Add(parameter.Evaluate(scope, diagnostics, ref state));
 			}
 
 			// The call site's span is passed along so errors raised inside the call can point at
 			// this expression.
-			var result = f.Run(diagnostics, parameters.ToArray(), state.Script, scope, Span);
-
-			return result;
+			return f.Run(diagnostics, parameters.ToArray(), state.Script, scope, Span);
 		}
 	}
 }

@@ -56,15 +56,13 @@ namespace Upsilon.Binder
 		/// </summary>
 		internal override ScriptType Evaluate(EvaluationScope scope, Diagnostics diagnostics, ref EvaluationState state)
 		{
-			var op = new ScriptRuntimeFunction.ScriptRuntimeFunctionOption(Parameters, Block, scope);
+			var option = new ScriptRuntimeFunction.ScriptRuntimeFunctionOption(Parameters, Block, scope);
 
 			// The definition becomes a single option in the function's list of options.
-			var func = new ScriptRuntimeFunction(new List<ScriptRuntimeFunction.ScriptRuntimeFunctionOption>()
+			return new ScriptRuntimeFunction(new List<ScriptRuntimeFunction.ScriptRuntimeFunctionOption>()
 			{
-				op
+				option
 			}, IsCoroutine);
-
-			return func;
 		}
 	}
 }

@@ -66,7 +66,7 @@ namespace Upsilon.Binder
 					var result = enumerator.Current;
 					if (result == null)
 					{
-						throw new Exception($"Can't assign result value of nothing to multiple values");
+						throw new Exception("Can't assign result value of nothing to multiple values");
 					}
 					if (result.Type != BaseTypes.Type.Table)
 					{
@@ -123,7 +123,7 @@ namespace Upsilon.Binder
 					var result = enumerator.Current;
 					if (result == null)
 					{
-						throw new Exception($"Can't assign result value of nothing to multiple values");
+						throw new Exception("Can't assign result value of nothing to multiple values");
 					}
 					if (result.Type != BaseTypes.Type.Table)
 					{

@@ -40,7 +40,7 @@ namespace Upsilon.Binder
 			// first.
 			ScriptType id = Identifier.Evaluate(scope, diagnostics, ref state);
 
-			if (id.Type == global::Upsilon.BaseTypes.Type.Nil)
+			if (id.Type == BaseTypes.Type.Nil)
 			{
 				throw new EvaluationException(state.Script.FileName, "Nil variable can't be indexed", Span);
 			}
@@ -59,7 +59,7 @@ namespace Upsilon.Binder
 				currentScope = scopeOwner.EvaluationScope;
 			}
 
-			if (id.Type == global::Upsilon.BaseTypes.Type.Unknown)
+			if (id.Type == BaseTypes.Type.Unknown)
 			{
 				throw new EvaluationException(state.Script.FileName, $"Variable of type '{id.Type}' is not a registered type, and can't be indexed.", Span);
 			}

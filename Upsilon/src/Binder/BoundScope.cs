@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Upsilon.Binder.VariableSymbols;
 using Upsilon.BaseTypes;
-using LType = Upsilon.BaseTypes.Type;
+using Type = Upsilon.BaseTypes.Type;
 
 namespace Upsilon.Binder
 {
@@ -14,7 +14,7 @@ namespace Upsilon.Binder
 		public readonly BoundScope ParentScope;
 		public readonly Dictionary<string, VariableSymbol> Variables;
 		public BoundScope ReadOnlyScope { get; private set; }
-		public TypeContainer ReturnType { get; set; } = LType.Unknown;
+		public TypeContainer ReturnType { get; set; } = Type.Unknown;
 
 		public BoundScope(BoundScope parentScope)
 		{
@@ -41,27 +41,27 @@ namespace Upsilon.Binder
 		{
 		}
 
-		public void DefineLocalVariable(VariableSymbol var)
+		public void DefineLocalVariable(VariableSymbol variable)
 		{
 			// Throws if the name is already defined in this scope.
-			Variables.Add(var.Name, var);
+			Variables.Add(variable.Name, variable);
 		}
 
 		/// <summary>
 		/// Does nothing if the name is found anywhere in the chain; otherwise defines it in the
 		/// outermost scope.
 		/// </summary>
-		public void AssignToNearest(VariableSymbol var)
+		public void AssignToNearest(VariableSymbol variable)
 		{
-			if (Variables.ContainsKey(var.Name))
+			if (Variables.ContainsKey(variable.Name))
 			{
 				return;
 			}
 			else if (ParentScope != null)
 			{
-				ParentScope.AssignToNearest(var);
+				ParentScope.AssignToNearest(variable);
 			}
-			else Variables.Add(var.Name, var);
+			else Variables.Add(variable.Name, variable);
 		}
 
 		public bool TryGetVariable(string key, bool allowUpperScopes, out VariableSymbol result)
@@ -70,11 +70,11 @@ namespace Upsilon.Binder
 			{
 				return true;
 			}
-			else if (ParentScope != null & allowUpperScopes)
+			else if (ParentScope != null && allowUpperScopes)
 			{
 				return ParentScope.TryGetVariable(key, true, out result);
 			}
-			else if (ReadOnlyScope != null & allowUpperScopes)
+			else if (ReadOnlyScope != null && allowUpperScopes)
 			{
 				return ReadOnlyScope.TryGetVariable(key, true, out result);
 			}

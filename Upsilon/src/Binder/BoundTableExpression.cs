@@ -5,7 +5,7 @@ using Upsilon.BaseTypes;
 using Upsilon.BaseTypes.ScriptTable;
 using Upsilon.Evaluator;
 using UText = Upsilon.Text;
-using LType = Upsilon.BaseTypes.Type;
+using Type = Upsilon.BaseTypes.Type;
 
 namespace Upsilon.Binder
 {
@@ -41,7 +41,7 @@ namespace Upsilon.Binder
 				{
 					if (statement is BoundExpressionStatement expressionStatement == false)
 					{
-						subType = LType.Nil;
+						subType = Type.Nil;
 						break;
 					}
 					if (subType == null)
@@ -50,18 +50,18 @@ namespace Upsilon.Binder
 					}
 					else if (subType != expressionStatement.Expression.ValueType)
 					{
-						subType = LType.Nil;
+						subType = Type.Nil;
 						break;
 					}
 				}
 
-				TypeContainer t = LType.Nil;
+				TypeContainer t = Type.Nil;
 
 				if (subType != null) t = subType;
 
 				// The table type pairs a number key with the element type, e.g. {1, 2} gives
 				// number keys and number values.
-				var types = new TypeContainer[] { LType.Number, t };
+				var types = new TypeContainer[] { Type.Number, t };
 				return new CompositeTypeContainer(types.ToImmutableArray());
 			}
 		}
@@ -81,7 +81,7 @@ namespace Upsilon.Binder
 
 			// The counter advances for positional entries only, as in the binder: {a = 1, 2} stores
 			// 2 under key "1".
-			var c = 1;
+			var index = 1;
 			bool nonNumeratedOnly = true;
 
 			foreach (BoundStatement statement in Statements)
@@ -100,11 +100,11 @@ namespace Upsilon.Binder
 						// numbering.
 						if (state.LastValue != null)
 						{
-							scope.CreateLocal(new VariableSymbol(c.ToString(), state.LastValue.Type, false), state.LastValue);
+							scope.CreateLocal(new VariableSymbol(index.ToString(), state.LastValue.Type, false), state.LastValue);
 						}
 						// Cleared so the next entry is not stored with this entry's value.
 						state.LastValue = null;
-						c++;
+						index++;
 						break;
 				}
 			}

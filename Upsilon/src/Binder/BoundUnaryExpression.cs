@@ -6,7 +6,7 @@ using Upsilon.BaseTypes.UserData;
 using Upsilon.Evaluator;
 using Upsilon.Exceptions;
 using UText = Upsilon.Text;
-using LType = Upsilon.BaseTypes.Type;
+using Type = Upsilon.BaseTypes.Type;
 
 namespace Upsilon.Binder
 {
@@ -33,24 +33,24 @@ namespace Upsilon.Binder
 				case BoundUnaryOperator.OperatorKind.Identity:
 					return inExpression;
 				case BoundUnaryOperator.OperatorKind.Negation:
-					if (inExpression.Type == LType.Number) return -(ScriptNumber)inExpression;
-					if (inExpression.Type == LType.UserData)
+					if (inExpression.Type == Type.Number) return -(ScriptNumber)inExpression;
+					if (inExpression.Type == Type.UserData)
 					{
 						var genericUserData = (GenericUserData)inExpression;
-						var (result, flag) = genericUserData.UnaryOperator(inExpression, OperatorType.UnaryNegation);
-						// A true flag from the user-data operator falls through to the
+						var (result, notDefined) = genericUserData.UnaryOperator(inExpression, OperatorType.UnaryNegation);
+						// An operator the user data does not define falls through to the
 						// invalid-operator error instead of returning the result.
-						if (flag) break;
+						if (notDefined) break;
 						else return result;
 					}
 					break;
 				case BoundUnaryOperator.OperatorKind.LogicalNegation:
-					if (inExpression.Type == LType.Boolean) return !(ScriptBoolean)inExpression;
-					if (inExpression.Type == LType.UserData)
+					if (inExpression.Type == Type.Boolean) return !(ScriptBoolean)inExpression;
+					if (inExpression.Type == Type.UserData)
 					{
 						var genericUserData = (GenericUserData)inExpression;
-						var (result, flag) = genericUserData.UnaryOperator(inExpression, OperatorType.LogicalNot);
-						if (flag) break;
+						var (result, notDefined) = genericUserData.UnaryOperator(inExpression, OperatorType.LogicalNot);
+						if (notDefined) break;
 						else return result;
 					}
 					break;
@@ -68,7 +68,7 @@ namespace Upsilon.Binder
 		}
 
 
-		public BoundUnaryExpression(BoundUnaryOperator op, BoundExpression inExpression, LType type, UText.TextSpan span)
+		public BoundUnaryExpression(BoundUnaryOperator op, BoundExpression inExpression, Type type, UText.TextSpan span)
 			: base(span)
 		{
 			Operator = op;

@@ -27,7 +27,7 @@ namespace Upsilon.Binder
         /// <summary>
         /// Being a leaf, it is the innermost node at any position within its span.
         /// </summary>
-        public override IEnumerable<BoundNode> GetNodeAtPosition(int characterPosition, int i)
+        public override IEnumerable<BoundNode> GetNodeAtPosition(int linePosition, int characterPosition)
         {
             yield return this;
         }

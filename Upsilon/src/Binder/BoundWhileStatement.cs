@@ -14,7 +14,7 @@ namespace Upsilon.Binder
         public BoundExpression Condition { get; }
         public BoundStatement Block { get; }
 
-        public BoundWhileStatement(BoundExpression condition, BoundStatement block, TextSpan eSpan) : base(eSpan)
+        public BoundWhileStatement(BoundExpression condition, BoundStatement block, TextSpan span) : base(span)
         {
             Condition = condition;
             Block = block;

@@ -63,7 +63,7 @@ namespace Upsilon.Binder.VariableSymbols
 
                                 System.Type subType = BoundTypeHandler
                                     .GetTypeDefinition(userDataName).ValidInternalTypes.FirstOrDefault();
-                                var boundType = BoundTypeHandler.GetTypeDefinition((string) boundExpression.ValueType.UserData);
+                                var boundType = BoundTypeHandler.GetTypeDefinition(boundExpression.ValueType.UserData);
                                 if (boundType.ValidInternalTypes.Contains(subType))
                                     continue;
                                 valid = false;
