@@ -46,8 +46,8 @@ namespace Upsilon
             {
                 // The exception carries the offending source text, taken from the span, so it
                 // reads without the Diagnostics object.
-                string loc = ScriptString.GetSpan(location);
-                throw new ParseException(FileName, message, location.StartLine, location.StartPosition, loc);
+                string errorText = ScriptString.GetSpan(location);
+                throw new ParseException(FileName, message, location.StartLine, location.StartPosition, errorText);
             }
 
             Log(DiagnosticLevel.Error, message, location);
@@ -88,19 +88,19 @@ namespace Upsilon
             LogError("Null Reference Encountered", span);
         }
 
-        public void LogUnknownType(TextSpan eSpan)
+        public void LogUnknownType(TextSpan span)
         {
-            LogError("Unknown Type found", eSpan);
+            LogError("Unknown Type found", span);
         }
 
-        public void LogUnknownBinaryOperator(TextSpan eSpan, SyntaxKind text, Type leftType, Type rightType)
+        public void LogUnknownBinaryOperator(TextSpan span, SyntaxKind operatorKind, Type leftType, Type rightType)
         {
-            LogError($"No binary operator {text} found for types '{leftType}' and '{rightType}'", eSpan);
+            LogError($"No binary operator {operatorKind} found for types '{leftType}' and '{rightType}'", span);
         }
 
-        public void LogUnknownUnaryOperator(TextSpan eSpan, SyntaxKind text, Type inType)
+        public void LogUnknownUnaryOperator(TextSpan span, SyntaxKind operatorKind, Type inType)
         {
-            LogError($"No unary operator {text} found for type '{inType}'", eSpan);
+            LogError($"No unary operator {operatorKind} found for type '{inType}'", span);
         }
 
         public void LogCannotConvert(Type actualType, Type expectedType, TextSpan span)
@@ -120,7 +120,7 @@ namespace Upsilon
         public void LogUnknownVariableType(string variableName, TextSpan span)
         {
             LogWarning(
-                $"Variable '" + variableName +
+                "Variable '" + variableName +
                 "' has an unknown variable type, and as such errors won't be visible before evaluation.", span);
         }
     }

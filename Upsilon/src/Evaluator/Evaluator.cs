@@ -79,9 +79,9 @@ namespace Upsilon.Evaluator
             }
 
             // A function-typed value is assumed here to be a runtime script function.
-            var sf = (ScriptFunction.ScriptRuntimeFunction)function;
+            var scriptFunction = (ScriptFunction.ScriptRuntimeFunction)function;
             // Picks the overload that matches the host parameters; null means no overload fits.
-            ScriptFunction.ScriptRuntimeFunction.ScriptRuntimeFunctionOption validOption = sf.GetValidOption(parameters);
+            ScriptFunction.ScriptRuntimeFunction.ScriptRuntimeFunctionOption validOption = scriptFunction.GetValidOption(parameters);
             if (validOption == null)
             {
                 if (parameters == null)
@@ -93,14 +93,13 @@ namespace Upsilon.Evaluator
                         string.Join(", ", parameters.Select(x => x.GetType().Name ?? "")), e.Span);
             }
 
-            ScriptType value = validOption.Run(
+            return validOption.Run(
                 _diagnostics,
                 parameters?.Select(x => x.ToScriptType()).ToArray(),
                 _script,
                 Scope,
                 default(Text.TextSpan)
             );
-            return value;
         }
 
         public IEnumerator EvaluateCoroutine(BoundScript e, string functionName, object[] parameters)
@@ -111,14 +110,14 @@ namespace Upsilon.Evaluator
                 throw new System.ArgumentException("Function '" + functionName + "' could not be found");
             }
 
-            var sf = (ScriptFunction.ScriptRuntimeFunction)function;
+            var scriptFunction = (ScriptFunction.ScriptRuntimeFunction)function;
             // Rejected before overload resolution, so a wrong kind of function fails with this
             // clearer message.
-            if (!sf.IsCoroutine)
+            if (!scriptFunction.IsCoroutine)
             {
                 throw new EvaluationException(_script.FileName, "Function with name '" + functionName + "' is not a coroutine, and can't be executed as such.", e.Span);
             }
-            ScriptFunction.ScriptRuntimeFunction.ScriptRuntimeFunctionOption validOption = sf.GetValidOption(parameters);
+            ScriptFunction.ScriptRuntimeFunction.ScriptRuntimeFunctionOption validOption = scriptFunction.GetValidOption(parameters);
             if (validOption == null)
             {
                 if (parameters == null)

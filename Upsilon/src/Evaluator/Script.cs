@@ -47,14 +47,14 @@ namespace Upsilon.Evaluator
 
             // The shared static bound scope is wrapped read-only so that binding this script
             // cannot change it for other scripts.
-            BoundScope s1 = options.OverrideStaticBoundScope ?? StaticScope.BoundScope;
-            BoundScope sandboxBoundScope = BoundScope.WithReadOnlyScope(s1);
+            BoundScope staticBoundScope = options.OverrideStaticBoundScope ?? StaticScope.BoundScope;
+            BoundScope sandboxBoundScope = BoundScope.WithReadOnlyScope(staticBoundScope);
             Binder = Upsilon.Binder.Binder.CreateWithSetScope(Diagnostics, sandboxBoundScope, this);
 
-            EvaluationScope s = options.OverrideStaticScope ?? StaticScope.Scope;
+            EvaluationScope staticScope = options.OverrideStaticScope ?? StaticScope.Scope;
             // Script variables live in a fresh scope and read globals through a get-only parent,
             // so writes stay local to this script.
-            Scope = EvaluationScope.CreateWithGetOnlyParent(s);
+            Scope = EvaluationScope.CreateWithGetOnlyParent(staticScope);
             Evaluator = Evaluator.CreateWithSetScope(Diagnostics, Scope, this);
         }
 
@@ -68,8 +68,8 @@ namespace Upsilon.Evaluator
             _bound = s;
 
             Binder = Upsilon.Binder.Binder.CreateWithSetScope(Diagnostics, s.Scope, this);
-            EvaluationScope s1 = options.OverrideStaticScope ?? StaticScope.Scope;
-            Scope = EvaluationScope.CreateWithGetOnlyParent(s1);
+            EvaluationScope staticScope = options.OverrideStaticScope ?? StaticScope.Scope;
+            Scope = EvaluationScope.CreateWithGetOnlyParent(staticScope);
             Evaluator = Evaluator.CreateWithSetScope(Diagnostics, Scope, this);
         }
 
@@ -176,10 +176,7 @@ namespace Upsilon.Evaluator
 
         public T Evaluate<T>()
         {
-            BoundScript s = Bind();
-
-            ScriptType v = Evaluator.Evaluate(s);
-            return Convert<T>(v);
+            return Convert<T>(Evaluator.Evaluate(Bind()));
         }
 
         public T EvaluateFunction<T>(string functionName, object[] parameters = null)

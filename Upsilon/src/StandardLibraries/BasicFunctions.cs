@@ -62,13 +62,12 @@ namespace Upsilon.StandardLibraries
         /// Gives pairs/ipairs the type of their one argument at bind time; any other argument count
         /// falls back to Any.
         /// </summary>
-        private static TypeContainer PairsBindHandler(BoundExpression[] variableSymbols)
+        private static TypeContainer PairsBindHandler(BoundExpression[] expressions)
         {
-            if (variableSymbols.Length != 1)
+            if (expressions.Length != 1)
                 return BaseTypes.Type.Any;
 
-            BoundExpression variable = variableSymbols[0];
-            return variable.ValueType;
+            return expressions[0].ValueType;
         }
 
         [ScriptFunction("print", "Prints a message to the action given in the script options", true, true)]
@@ -138,8 +137,7 @@ namespace Upsilon.StandardLibraries
 
             // The target type is known only when the second argument is a string literal; anything
             // else binds as Any.
-            BoundExpression exp1 = expressions[1];
-            if (exp1 is BoundLiteralExpression stringExpression &&
+            if (expressions[1] is BoundLiteralExpression stringExpression &&
                 stringExpression.ValueType == BaseTypes.Type.String)
             {
                 var type = BoundTypeHandler.GetTypeDefinition((string) (ScriptString) stringExpression.Value);

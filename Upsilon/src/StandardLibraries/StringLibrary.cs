@@ -11,7 +11,7 @@ namespace Upsilon.StandardLibraries
 		[ScriptFunction("byte", "Get the byte value of the first character of a string")]
 		public ScriptNumber Byte(ScriptString str)
 		{
-			return new ScriptNumberLong((long)str.Value[0]);
+			return new ScriptNumberLong(str.Value[0]);
 		}
 
 		[ScriptFunction("byte", "Get the byte value of the first character of a string")]
@@ -24,7 +24,7 @@ namespace Upsilon.StandardLibraries
 
 			char toReturn = str.Value[(int)index - 1];
 
-			return new ScriptNumberLong((long)toReturn);
+			return new ScriptNumberLong(toReturn);
 		}
 
 		[ScriptFunction("len", "Return the length of the string passed.")]

@@ -22,9 +22,9 @@ namespace Upsilon.Utilities
             }
 
             str.Append(token.Kind);
-            if (token is SyntaxToken stoken && stoken.Value != null)
+            if (token is SyntaxToken syntaxToken && syntaxToken.Value != null)
             {
-                str.Append($" - {stoken.Value}");
+                str.Append($" - {syntaxToken.Value}");
             }
 
             foreach (SyntaxNode child in token.ChildNodes())
