@@ -38,30 +38,30 @@ namespace Upsilon.Binder
 		{
 			// The indexed value is evaluated before the key, so side effects in the identifier run
 			// first.
-			ScriptType id = Identifier.Evaluate(scope, diagnostics, ref state);
+			ScriptType indexedValue = Identifier.Evaluate(scope, diagnostics, ref state);
 
-			if (id.Type == BaseTypes.Type.Nil)
+			if (indexedValue.Type == BaseTypes.Type.Nil)
 			{
 				throw new EvaluationException(state.Script.FileName, "Nil variable can't be indexed", Span);
 			}
 
-			if (id is IIndexable indexable == false)
+			if (indexedValue is IIndexable indexable == false)
 			{
-				throw new EvaluationException(state.Script.FileName, $"Variable of type '{id.Type}' is not indexable.", Span);
+				throw new EvaluationException(state.Script.FileName, $"Variable of type '{indexedValue.Type}' is not indexable.", Span);
 			}
 
 
 			// Values that own a scope are indexed against their own scope rather than the
 			// caller's.
 			var currentScope = scope;
-			if (id is IScopeOwner scopeOwner)
+			if (indexedValue is IScopeOwner scopeOwner)
 			{
 				currentScope = scopeOwner.EvaluationScope;
 			}
 
-			if (id.Type == BaseTypes.Type.Unknown)
+			if (indexedValue.Type == BaseTypes.Type.Unknown)
 			{
-				throw new EvaluationException(state.Script.FileName, $"Variable of type '{id.Type}' is not a registered type, and can't be indexed.", Span);
+				throw new EvaluationException(state.Script.FileName, $"Variable of type '{indexedValue.Type}' is not a registered type, and can't be indexed.", Span);
 			}
 
 			// The key is evaluated in the caller's scope, not the owner's scope, so names in the

@@ -55,13 +55,9 @@ namespace Upsilon.Binder
 					}
 				}
 
-				TypeContainer t = Type.Nil;
-
-				if (subType != null) t = subType;
-
 				// The table type pairs a number key with the element type, e.g. {1, 2} gives
 				// number keys and number values.
-				var types = new TypeContainer[] { Type.Number, t };
+				var types = new TypeContainer[] { Type.Number, subType ?? Type.Nil };
 				return new CompositeTypeContainer(types.ToImmutableArray());
 			}
 		}

@@ -6,9 +6,6 @@ using Upsilon.Text;
 
 namespace Upsilon.Parser
 {
-	/// <summary>
-	/// ExpressionSyntax
-	/// </summary>
 	public class BadExpressionSyntax : ExpressionSyntax
 	{
 		/// <summary>
@@ -28,9 +25,6 @@ namespace Upsilon.Parser
 		}
 	}
 
-	/// <summary>
-	/// ExpressionSyntax
-	/// </summary>
 	public sealed class BinaryExpressionSyntax : ExpressionSyntax
 	{
 		public BinaryExpressionSyntax(ExpressionSyntax left, SyntaxToken @operator, ExpressionSyntax right)
@@ -64,9 +58,6 @@ namespace Upsilon.Parser
 	{
 	}
 
-	/// <summary>
-	/// ExpressionSyntax
-	/// </summary>
 	public class FunctionCallExpressionSyntax : ExpressionSyntax
 	{
 		public ExpressionSyntax Identifier { get; }
@@ -102,9 +93,6 @@ namespace Upsilon.Parser
 		}
 	}
 
-	/// <summary>
-	/// ExpressionSyntax
-	/// </summary>
 	public class FunctionExpressionSyntax : ExpressionSyntax
 	{
 		/// <summary>
@@ -219,9 +207,6 @@ namespace Upsilon.Parser
 		}
 	}
 
-	/// <summary>
-	/// ExpressionSyntax
-	/// </summary>
 	public sealed class LiteralExpressionSyntax : ExpressionSyntax
 	{
 		/// <summary>
@@ -245,9 +230,6 @@ namespace Upsilon.Parser
 		}
 	}
 
-	/// <summary>
-	/// ExpressionSyntax
-	/// </summary>
 	public class ParenthesizedExpressionSyntax : ExpressionSyntax
 	{
 		public ParenthesizedExpressionSyntax(SyntaxToken openParenthesis, ExpressionSyntax expression, SyntaxToken closeParenthesis)
@@ -272,9 +254,6 @@ namespace Upsilon.Parser
 		}
 	}
 
-	/// <summary>
-	/// ExpressionSyntax
-	/// </summary>
 	public sealed class TableExpressionSyntax : ExpressionSyntax
 	{
 		/// <summary>
@@ -306,9 +285,6 @@ namespace Upsilon.Parser
 		}
 	}
 
-	/// <summary>
-	/// ExpressionSyntax
-	/// </summary>
 	public class UnaryExpressionSyntax : ExpressionSyntax
 	{
 		public UnaryExpressionSyntax(SyntaxToken @operator, ExpressionSyntax expression)
@@ -332,9 +308,6 @@ namespace Upsilon.Parser
 		}
 	}
 
-	/// <summary>
-	/// ExpressionSyntax
-	/// </summary>
 	public class VariableExpressionSyntax : ExpressionSyntax
 	{
 		public IdentifierToken Identifier { get; }
