@@ -8,6 +8,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Upsilon;
 using Upsilon.BaseTypes.UserData;
+using Upsilon.Binder.VariableSymbols;
 using Upsilon.BoundTypes;
 using static Upsilon.StandardLibraries.StaticScope;
 
@@ -33,9 +34,9 @@ namespace UpsilonLanguageServer.ReferenceHandler
 
             var references =  array.Values<string>();
             
-            foreach (var r in references)
+            foreach (var reference in references)
             {
-                var file = Path.Combine(workSpace, r);
+                var file = Path.Combine(workSpace, reference);
                 // A missing file aborts the whole reload before any assembly is read, even if
                 // other entries are valid.
                 if (!File.Exists(file))
@@ -45,7 +46,7 @@ namespace UpsilonLanguageServer.ReferenceHandler
                 
                 // only dlls are supported
                 if(Path.GetExtension(file) != ".dll")
-                    continue;;
+                    continue;
                 
                 References.Add(file);
             }
@@ -154,8 +155,6 @@ namespace UpsilonLanguageServer.ReferenceHandler
             }
             
             
-            var extractedResult = new Dictionary<string, Data>();
-
             foreach (var definition in newDefinitions)
             {
                 var loweredName = definition.Key;
@@ -163,7 +162,6 @@ namespace UpsilonLanguageServer.ReferenceHandler
 
 
                 var data = ExtractData(type);
-                extractedResult.Add(loweredName, data);
 
                 LoadDefinition(loweredName, data);
             }
@@ -238,14 +236,14 @@ namespace UpsilonLanguageServer.ReferenceHandler
             }
 
             // Globals of this type take the definition just loaded, so a reloaded type applies to them too.
-            foreach (var symbol in BoundScope.Variables.Values.OfType<Upsilon.Binder.VariableSymbols.UserDataVariableSymbol>())
+            foreach (var symbol in BoundScope.Variables.Values.OfType<UserDataVariableSymbol>())
             {
                 if (symbol.BoundTypeDefinition is UserDataBoundTypeDefinition old && old.Name == loweredName)
                     symbol.BoundTypeDefinition = BoundTypeHandler.GetTypeDefinition(loweredName);
             }
         }
 
-        static Upsilon.Binder.VariableSymbols.VariableSymbol CreateVariableSymbol(string name, TypeDefinition def)
+        static VariableSymbol CreateVariableSymbol(string name, TypeDefinition def)
         {
             // The type is parsed from the static object's own name; only when that yields user
             // data is the registered definition looked up.
@@ -256,15 +254,15 @@ namespace UpsilonLanguageServer.ReferenceHandler
                 var loadedTypeName = _translatedType[def.FullName];
                 var loadedTypeDef = BoundTypeHandler.GetTypeDefinition(loadedTypeName);
                 
-                return new Upsilon.Binder.VariableSymbols.UserDataVariableSymbol(name,loadedTypeDef,true);
+                return new UserDataVariableSymbol(name,loadedTypeDef,true);
             }
             
-            return new Upsilon.Binder.VariableSymbols.VariableSymbol(name, type, true);
+            return new VariableSymbol(name, type, true);
                     
         }
 
         /// <summary>
-        /// Recursively returns class definitins that has the UserData or UserDataStaticAttribute is present
+        /// Recursively returns class definitions that have the UserData or UserDataStaticAttribute is present
         /// </summary>
         static List<(string name,TypeDefinition def)> GetDefinitions(TypeDefinition typeDefinition, string requiredAttribute)
         {
@@ -302,14 +300,12 @@ namespace UpsilonLanguageServer.ReferenceHandler
         {
             if (type.IsEnum)
             {
-                var data = new EnumData
+                return new EnumData
                 {
                     Values = type.Fields
                         .Where(x => x.IsPublic && x.IsSpecialName == false)
                         .Select(x => x.Name).ToList()
                 };
-
-                return data;
             }
             
             var output = new Data
@@ -323,10 +319,10 @@ namespace UpsilonLanguageServer.ReferenceHandler
             {
                 try
                 {
-                    var basetype = type.BaseType.Resolve();
-                    if (basetype.FullName != "System.Object")
+                    var baseType = type.BaseType.Resolve();
+                    if (baseType.FullName != "System.Object")
                     {
-                        var baseData = ExtractData(type.BaseType.Resolve());
+                        var baseData = ExtractData(baseType);
                         foreach (var kvp in baseData.Properties)
                         {
                             output.Properties.Add(kvp.Key, kvp.Value);
@@ -432,12 +428,11 @@ namespace UpsilonLanguageServer.ReferenceHandler
                 foreach (var parameter in method.Parameters)
                 {
                     var parsedType = GetParsedTypeName(parameter.ParameterType);
-                    var optional = parameter.IsOptional;
                     
                     parameters.Add(parameter.Name, new MethodDataOption.MethodParameter
                     {
                         Type = parsedType,
-                        IsOptional = optional
+                        IsOptional = parameter.IsOptional
                     });
                 }
 
