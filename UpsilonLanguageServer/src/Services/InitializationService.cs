@@ -42,14 +42,14 @@ namespace UpsilonLanguageServer.Services
                     // absolute path.
                     Session.Settings.ModuleDirectory = new DirectoryInfo(Path.Combine(rootUri.LocalPath, Session.Settings.ModuleDirectory)).FullName;
 
-                    string referenceLoc = $"{upsilonDirectory}/references.json";
-                    if (File.Exists(referenceLoc))
+                    string referenceLocation = $"{upsilonDirectory}/references.json";
+                    if (File.Exists(referenceLocation))
                     {
                         // References load after the module directory is made absolute and after
                         // types and statics, so they can resolve against both.
                         LoadReferenceLibraries.ReloadReferences(
                             WorkspaceService.RootUri, 
-                            File.ReadAllText(referenceLoc));
+                            File.ReadAllText(referenceLocation));
                     }
 
                 }

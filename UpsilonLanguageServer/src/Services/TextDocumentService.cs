@@ -40,28 +40,28 @@ namespace UpsilonLanguageServer.Services
                             contents.Append($"\n\nType: {expression.ValueType}");
                         }
 
-                        if (findNode is BoundVariableSymbol varSymbol)
+                        if (findNode is BoundVariableSymbol variableSymbol)
                         {
-                            if (varSymbol.VariableSymbol.CommentValue != null)
+                            if (variableSymbol.VariableSymbol.CommentValue != null)
                             {
                                 // Two trailing spaces before the newline force a Markdown line
                                 // break.
-                                contents.Append("\n\n" + string.Join("  \n", varSymbol.VariableSymbol.CommentValue));
+                                contents.Append("\n\n" + string.Join("  \n", variableSymbol.VariableSymbol.CommentValue));
                             }
 
-                            if (varSymbol.VariableSymbol is FunctionVariableSymbol fVar)
+                            if (variableSymbol.VariableSymbol is FunctionVariableSymbol function)
                             {
                                 // Only the first overload's return type is shown.
-                                contents.Append($"\n\nReturns: {fVar.FunctionOption.First().ResultType}");
+                                contents.Append($"\n\nReturns: {function.FunctionOption.First().ResultType}");
                             }
                         }
                         else if (findNode is BoundVariableAssignment variableAssignment)
                         {
                             contents.Append($"\n\nType: {variableAssignment.Variable.ValueType}");
                         }
-                        else if (findNode is BoundFunctionExpression fe)
+                        else if (findNode is BoundFunctionExpression functionExpression)
                         {
-                            contents.Append($"\n\nReturns: {fe.ReturnType}");
+                            contents.Append($"\n\nReturns: {functionExpression.ReturnType}");
                         }
                         else if (findNode is BoundFunctionCallExpression functionCall)
                         {
@@ -98,17 +98,16 @@ namespace UpsilonLanguageServer.Services
                             var identifier = functionCall.Identifier;
                             // Resolves from the identifier expression with no scope, so only
                             // functions found that way get help; script functions get none.
-                            var exp = Upsilon.Binder.Binder.ResolveVariable(identifier, null);
-                            if (exp is InternalFunctionVariableSymbol internalFunction)
+                            var symbol = Upsilon.Binder.Binder.ResolveVariable(identifier, null);
+                            if (symbol is InternalFunctionVariableSymbol internalFunction)
                             {
-                                var signatureHelp = new SignatureHelp(new List<SignatureInformation>()
+                                return new SignatureHelp(new List<SignatureInformation>()
                                 {
-                                    new SignatureInformation(exp.Name,
-                                        exp.CommentValue != null ? string.Join("   \n", exp.CommentValue) : "",
+                                    new SignatureInformation(symbol.Name,
+                                        symbol.CommentValue != null ? string.Join("   \n", symbol.CommentValue) : "",
                                         ((InternalFunctionVariableOption) internalFunction.FunctionOption.First()).FunctionParameters.Select(x =>
                                             new ParameterInformation("", $"{x.Name} ({x.ValidTypes})")).ToList())
                                 }, 0, functionCall.Parameters.Length);
-                                return signatureHelp;
                             }
                         }
                     }
@@ -229,10 +228,10 @@ namespace UpsilonLanguageServer.Services
         {
             // Only userdata whose definition is a UserDataBoundTypeDefinition lists properties;
             // enum definitions fall through to null.
-            if (variableSymbol is UserDataVariableSymbol parameterSymbol && 
-                parameterSymbol.BoundTypeDefinition is UserDataBoundTypeDefinition udBoundDef)
+            if (variableSymbol is UserDataVariableSymbol userDataSymbol && 
+                userDataSymbol.BoundTypeDefinition is UserDataBoundTypeDefinition typeDefinition)
             {
-                return new CompletionList(udBoundDef.Properties.Select(x =>
+                return new CompletionList(typeDefinition.Properties.Select(x =>
                 {
                     var (_, value) = x;
                     return BuildItem(value);
@@ -270,14 +269,14 @@ namespace UpsilonLanguageServer.Services
                     // flag here.
                     data.Add("varCount", ((ScriptFunctionVariableOption) scriptVar.FunctionOption.First()).Parameters.Length);
                 }
-            } else if (symbol is UserDataVariableSymbol uDVar)
+            } else if (symbol is UserDataVariableSymbol userDataSymbol)
             {
-                if (uDVar.TypeContainer == Upsilon.BaseTypes.Type.Function)
+                if (userDataSymbol.TypeContainer == Upsilon.BaseTypes.Type.Function)
                 {
                 }
-                else if (uDVar.TypeContainer == Upsilon.BaseTypes.Type.UserData)
+                else if (userDataSymbol.TypeContainer == Upsilon.BaseTypes.Type.UserData)
                 {
-                    if (uDVar.BoundTypeDefinition is UserDataBoundEnumDefinition)
+                    if (userDataSymbol.BoundTypeDefinition is UserDataBoundEnumDefinition)
                     {
                         kind = CompletionItemKind.Enum;
                     }
