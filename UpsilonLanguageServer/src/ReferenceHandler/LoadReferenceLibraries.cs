@@ -262,7 +262,7 @@ namespace UpsilonLanguageServer.ReferenceHandler
         }
 
         /// <summary>
-        /// Recursively returns class definitions that have the UserData or UserDataStaticAttribute is present
+        /// Recursively returns the class definitions that carry the given attribute (UpsilonUserData or UpsilonCreateStatic)
         /// </summary>
         static List<(string name,TypeDefinition def)> GetDefinitions(TypeDefinition typeDefinition, string requiredAttribute)
         {
